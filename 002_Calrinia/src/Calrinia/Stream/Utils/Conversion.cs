@@ -1,0 +1,121 @@
+using Calrinia.Stream.DataChannel;
+using Calrinia.Stream.Native;
+using System.Runtime.CompilerServices;
+using System;
+using UnityEngine;
+
+
+namespace Calrinia.Stream.Utils
+{
+    /// <summary>
+    /// Utility methods for converting between Isar and Unity structures
+    /// </summary>
+    public static class Conversion
+    {
+
+        public static Vector3 ToRightHanded(Vector3 v)
+        {
+            // Switches between left- and right-handed space by negating Z only; X and Y stay as
+            // they are.
+            return new Vector3(v.x, v.y, -v.z);
+        }
+
+        public static Matrix4x4 ToRightHanded(Matrix4x4 m)
+        {
+            return new Matrix4x4(
+                new Vector4(m.m00, m.m01, m.m02, m.m03),
+                new Vector4(m.m10, m.m11, m.m12, m.m13),
+                new Vector4(-m.m20, -m.m21, -m.m22, -m.m23),
+                new Vector4(m.m30, m.m31, m.m32, m.m33)
+            );
+        }
+
+        public static Quaternion ToRightHanded(Quaternion q)
+        {
+            // Negating z and w together gives the same rotation as negating x and y, the usual
+            // handedness flip for a mirrored Z axis.
+            return new Quaternion(q.x, q.y, -q.z, -q.w);
+        }
+
+        public static IsarPose ToIsar(Pose cameraRelativePose, bool convertToRightHand = true)
+        {
+            IsarPose pose = new();
+            var tempPosition = cameraRelativePose.position;
+            var tempOrientation = cameraRelativePose.rotation;
+            pose.Position = ToIsar(convertToRightHand ? ToRightHanded(tempPosition) : tempPosition);
+            pose.Orientation = ToIsar(convertToRightHand ? ToRightHanded(tempOrientation) : tempOrientation);
+            return pose;
+        }
+
+        public static IsarMatrix4x4 ToIsarProj(Matrix4x4 m)
+        {
+            // Swaps m00 with m11 and m01 with m10, so the X and Y scale terms change places. The
+            // arguments are taken in column-major order.
+            return new IsarMatrix4x4(
+                m.m11, m.m01, m.m02, m.m03,
+                m.m10, m.m00, m.m12, m.m13,
+                m.m20, m.m21, m.m22, m.m23,
+                m.m30, m.m31, m.m32, m.m33
+                );
+        }
+
+        public static void FlipHandedness(ref Matrix4x4 value)
+        {
+            value.m20 *= -1.0F;
+            value.m21 *= -1.0F;
+            value.m22 *= -1.0F;
+            value.m23 *= -1.0F;
+        }
+
+        public static IsarQuaternion ToIsar(Quaternion r)
+        {
+            return new IsarQuaternion(r.x, r.y, r.z, r.w);
+        }
+
+        public static IsarVector3 ToIsar(Vector3 p)
+        {
+            return new IsarVector3(p.x, p.y, p.z);
+        }
+
+        internal static DataChannelDescription FromIsar(IsarChannelDescription remoteDescription)
+        {
+            var dataChannelDescription = new DataChannelDescription();
+            dataChannelDescription.Name = remoteDescription.name;
+            dataChannelDescription.Priority = remoteDescription.priority;
+            dataChannelDescription.Version = remoteDescription.version;
+            dataChannelDescription.RequiresLargeMessages = remoteDescription.requiresLargeMessages == 1;
+            dataChannelDescription.Reliable = remoteDescription.reliable == 1;
+            return dataChannelDescription;
+        }
+
+        internal static IsarMatrix4x4 CalculateProjMatrix(float verticalFOV, float aspectR, float nearZ, float farZ)
+        {
+            float degToRad = (float)Math.PI / 180.0f;
+            // The variable holds the cotangent, not the tangent: at a 90 degree FOV it is
+            // 1/tan(45°) = 1.
+            float tanHalfFovY = (float)1.0f / (float)Mathf.Tan(degToRad * (verticalFOV / 2.0f));
+            float nearFarRange = farZ - nearZ;
+
+            // Arguments are column-major, so the listed rows become columns. The matrix maps depth
+            // to OpenGL-style -1..1. Equal near and far planes divide by zero.
+            IsarMatrix4x4 result = new IsarMatrix4x4(
+                (1.0f / tanHalfFovY),          0.0f,                                         0.0f,                           0.0f,
+                0.0f,                          (1.0f / aspectR),                             0.0f,                           0.0f,
+                0.0f,                          0.0f,                                       -(farZ + nearZ) / nearFarRange, -(2 * farZ * nearZ) / nearFarRange,
+                0.0f,                          0.0f,                                       -1.0f,                          0.0f
+                );
+
+            return result;
+        }
+
+        internal static float GetHorizontalFovFromVertical(float verticalFOV, float aspectR)
+        {
+            // The name says half, but this is the full FOV in radians; it is halved inside Tan.
+            // For example a 60 degree vertical FOV with aspect 16/9 gives 2·atan(tan 30°·1.778) ≈
+            // 91.5 degrees.
+            float halfFOV = ((float)Math.PI / 180.0f) * verticalFOV;
+            // 57.29578 converts radians to degrees.
+            return (float)2.0f * (float)Mathf.Atan((float)Mathf.Tan((float)halfFOV/2.0f) * aspectR) * 57.29578f;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Microsoft.MixedReality.SampleQRCodes.WindowsXR;
+using UnityEngine;
+using UnityEngine.Animations;
+
+namespace Microsoft.MixedReality.SampleQRCodes
+{
+    /// <summary>
+    /// Internal, so code in other assemblies cannot reference this component type directly.
+    /// </summary>
+    internal class SpatialGraphNodeTracker : MonoBehaviour
+    {
+    }
+}
