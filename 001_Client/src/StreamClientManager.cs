@@ -4,7 +4,6 @@ using Calrinia.Stream.Client;
 using Calrinia.Stream.Client.Simulation;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.XR.Management;
 
 public class StreamClientManager : MonoBehaviour
 {
@@ -170,7 +169,7 @@ public class StreamClientManager : MonoBehaviour
         if (_client == null) return;
 
         // query state changes
-        if ((this._client as StreamDesktopClient)?.StreamClient?.State < SessionState.Connected) return;
+        if ((this._client as StreamDesktopClient)?.StreamClient?.State < SessionState.Initializing) return;
         _dataMediator?.QueryMouseState();
 
         // The returned texture replaces the image content every fixed step once the session is

@@ -1,6 +1,5 @@
 using Calrinia.Stream;
 using Calrinia.Stream.Client;
-using Calrinia.Stream.Client.Connection;
 using Calrinia.Stream.Client.Samples.Signaling;
 using Calrinia.Stream.Client.Simulation;
 using Calrinia.Stream.Utils;
@@ -169,7 +168,7 @@ public class ConnectionManager : MonoBehaviour
 
         StreamClientParameters clientParams = new StreamClientParameters(settings.ServerBandwidthKbps, settings.CodecPreference,
             settings.EnableLogging, _signaling, settings.DeviceName, settings.ColorSpaceOfClient,
-            false, ConvertToIsarController(settings.ControllerType), null, null);
+            false, ConvertToIsarController(settings.ControllerType), iceServersSettings, null);
 
         _streamClientManager.SetStreamSettings(clientParams);
     }
@@ -179,16 +178,16 @@ public class ConnectionManager : MonoBehaviour
         // Unmapped types fall back to Quest3, the same as the default settings.
         return controllerType switch
         {
-            SimulatedControllerType.MagicLeap2              => IsarControllerType.MagicLeap2,
-            SimulatedControllerType.QuestPro                => IsarControllerType.QuestPro,
-            SimulatedControllerType.Quest2                  => IsarControllerType.Quest2,
-            SimulatedControllerType.Quest3                  => IsarControllerType.Quest3,
-            SimulatedControllerType.Lenovo_VRX              => IsarControllerType.Lenovo_VRX,
-            SimulatedControllerType.Pico_4_Ultra            => IsarControllerType.Pico_4_Ultra,
-            SimulatedControllerType.HTC_Vive_Focus_3        => IsarControllerType.HTC_Vive_Focus_3,
-            SimulatedControllerType.HTC_Vive_Focus_Vision   => IsarControllerType.HTC_Vive_Focus_Vision,
-            SimulatedControllerType.Meta_Quest_3S           => IsarControllerType.Meta_Quest_3S,
-            _ => IsarControllerType.Quest3
+            SimulatedControllerType.MagicLeap2              => IsarControllerType.IsarXRControllerType_Magic_Leap_2_Controller,
+            SimulatedControllerType.QuestPro                => IsarControllerType.IsarXRControllerType_Meta_Quest_Pro_Controller,
+            SimulatedControllerType.Quest2                  => IsarControllerType.IsarXRControllerType_Meta_Quest_2_Controller,
+            SimulatedControllerType.Quest3                  => IsarControllerType.IsarXRControllerType_Meta_Quest_3_Controller,
+            SimulatedControllerType.Lenovo_VRX              => IsarControllerType.IsarXRControllerType_Lenovo_VRX_Controller,
+            SimulatedControllerType.Pico_4_Ultra            => IsarControllerType.IsarXRControllerType_Pico_4_Ultra_Controller,
+            SimulatedControllerType.HTC_Vive_Focus_3        => IsarControllerType.IsarXRControllerType_HTC_Vive_Focus_3_Controller,
+            SimulatedControllerType.HTC_Vive_Focus_Vision   => IsarControllerType.IsarXRControllerType_HTC_Vive_Focus_Vision_Controller,
+            SimulatedControllerType.Meta_Quest_3S           => IsarControllerType.IsarXRControllerType_Meta_Quest_3S_Controller,
+            _ => IsarControllerType.IsarXRControllerType_Meta_Quest_3_Controller
         };
     }
 

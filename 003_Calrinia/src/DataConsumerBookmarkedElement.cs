@@ -5,7 +5,6 @@ using TMPro;
 using UnityEngine;
 using MixedReality.Toolkit.UX;
 using Calrinia.Stream.Utils;
-using static UnityEngine.UI.GridLayoutGroup;
 
 public class DataConsumerBookmarkedElement : DataConsumerCustomBase
 {

@@ -19,7 +19,7 @@ public class DataSourceSettings : DataSourceGOBase
     /// Preset bandwidth in kbps, used for every codec except HEVC.
     /// </summary>
     [SerializeField]
-    private static SerializableDictionary<BandwidthSettings, uint> _lowNeedBandwithPresetsValueLookup = new SerializableDictionary<BandwidthSettings, uint>()
+    private static SortedSerializableDictionary<BandwidthSettings, uint> _lowNeedBandwithPresetsValueLookup = new SortedSerializableDictionary<BandwidthSettings, uint>()
     {
         { BandwidthSettings.Low,    10000u },
         { BandwidthSettings.Medium, 15000u },
@@ -30,7 +30,7 @@ public class DataSourceSettings : DataSourceGOBase
     /// low table.
     /// </summary>
     [SerializeField]
-    private static SerializableDictionary<BandwidthSettings, uint> _highNeedBandwithPresetsValueLookup = new SerializableDictionary<BandwidthSettings, uint>()
+    private static SortedSerializableDictionary<BandwidthSettings, uint> _highNeedBandwithPresetsValueLookup = new SortedSerializableDictionary<BandwidthSettings, uint>()
     {
         { BandwidthSettings.Low,    20000u },
         { BandwidthSettings.Medium, 36000u },
@@ -75,7 +75,7 @@ public class DataSourceSettings : DataSourceGOBase
         {
             // These defaults are used when nothing was saved, or when the saved text did not parse
             // into a non-null object.
-            CurrentSettings = new SettingsHolder(9999, 15, false, false, BandwidthSettings.Medium, false, ColorSpaceSetting.SDR, SimulatedControllerType.Quest3, FullScreenMode.ExclusiveFullScreen, 36000, CodecSettings.H264, "");
+            CurrentSettings = new SettingsHolder(9999, 15, false, false, BandwidthSettings.Medium, false, ColorSpaceSetting.Gamma, SimulatedControllerType.Quest3, FullScreenMode.ExclusiveFullScreen, 36000, CodecSettings.H264, "");
         }
 
         // This must run after CurrentSettings is assigned, because the keypaths are filled from
@@ -120,7 +120,7 @@ public class DataSourceSettings : DataSourceGOBase
         }
 
         // HEVC selects the high table. Every other codec uses the low table.
-        bool isCodecSettingHigh = CurrentSettings.CodecPreference == CodecSettings.HEVC;
+        bool isCodecSettingHigh = CurrentSettings.CodecPreference == CodecSettings.H265;
 
         SetValue(_highPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwithPresetsValueLookup[BandwidthSettings.High] : _lowNeedBandwithPresetsValueLookup[BandwidthSettings.High]);
         SetValue(_mediumPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwithPresetsValueLookup[BandwidthSettings.Medium] : _lowNeedBandwithPresetsValueLookup[BandwidthSettings.Medium]);
@@ -213,7 +213,7 @@ public class DataSourceSettings : DataSourceGOBase
                     return;
                 }
 
-                if (CurrentSettings.CodecPreference == CodecSettings.HEVC)
+                if (CurrentSettings.CodecPreference == CodecSettings.H265)
                 {
                     valueToSet = _highNeedBandwithPresetsValueLookup[bandwidthPreset];
                 }

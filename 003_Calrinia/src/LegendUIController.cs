@@ -205,6 +205,7 @@ public class LegendUIController : MonoBehaviour
         _simulator.CameraSimulationModeChanged += _simulator_CameraSimulationModeChanged;
         _simulator.ControllerSimulationModeChanged += _simulator_ControllerSimulationModeChanged;
         _simulator.SpatialMouseModeChanged += _simulator_SpatialMouseModeChanged;
+        InitializeVisuals();
         // Applies the current simulator state once so the legend is right before the first change
         // event.
         UpdateVisualsStatus();
@@ -314,7 +315,7 @@ public class LegendUIController : MonoBehaviour
         _controllerVisuals.Add(_leftYawVisual);
         _controllerVisuals.Add(_leftRollVisual);
 
-        _rightToggleVisual.UpdateAction(_leftControllerToggle);
+        _rightToggleVisual.UpdateAction(_rightControllerToggle);
         _rightMoveXVisual.UpdateAction(_rightControllerMoveX);
         _rightMoveYVisual.UpdateAction(_rightControllerMoveY);
         _rightMoveZVisual.UpdateAction(_rightControllerMoveZ);

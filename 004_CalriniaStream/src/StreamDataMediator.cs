@@ -106,7 +106,7 @@ namespace Calrinia.Stream
                 EventType = args.eventType,
                 ControllerState = controllerState,
 
-                ControllerType = (uint)(_inputSimulator.CurrentSimulationMode != MixedReality.Toolkit.Input.Simulation.ControllerSimulationMode.HandJointSimulation ? CurrentSimulatedControllerType : Client.IsarControllerType.None),
+                ControllerType = (uint)(_inputSimulator.CurrentSimulationMode != MixedReality.Toolkit.Input.Simulation.ControllerSimulationMode.HandJointSimulation ? CurrentSimulatedControllerType : Client.IsarControllerType.IsarXRControllerType_HoloLens_Hands),
 
                 Handedness = (int)args.controller.Handedness,
 

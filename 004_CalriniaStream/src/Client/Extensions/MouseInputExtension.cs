@@ -3,7 +3,6 @@ using Calrinia.Stream.Native;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Unity.XR.CoreUtils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
@@ -36,7 +35,7 @@ namespace Calrinia.Stream.Client.Extensions
 
         private static string Name = "com.calrinia.mouse";
         private static IsarVersion Version = new IsarVersion(1, 0, 0);
-        private static ChannelPriority Priority = ChannelPriority.Normal;
+        private static ChannelPriority Priority = ChannelPriority.Med;
         /// <summary>
         /// Unreliable delivery, so a lost message is not resent; this applies to the detected
         /// message too, not only the per-frame updates.

@@ -1,10 +1,8 @@
 using Calrinia.Stream.Client.Extensions;
 using Calrinia.Stream.Native;
 using Calrinia.Stream.Native.Input;
-using Unity.XR.CoreUtils;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.EnhancedTouch;
 using UnityEngine.XR.Interaction.Toolkit;
 using UnityEngine.XR.Interaction.Toolkit.Inputs.Simulation;
 

@@ -1,6 +1,7 @@
 using AOT;
 using Calrinia.Stream.DataChannel;
 using Calrinia.Stream.Native;
+using Calrinia.Stream.Native.Input;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -449,7 +450,7 @@ namespace Calrinia.Stream.Client
             var handle = GCHandle.FromIntPtr(userData);
             var target = handle.Target as StreamSessionManager;
 
-            if (newState == IsarConnectionState.Closed) // sadly, this is also thrown when the host exits, not only when the user has disconnected
+            if (newState == IsarConnectionState.Closing) // sadly, this is also thrown when the host exits, not only when the user has disconnected
             {
                 target.TryTransitionToState(SessionState.Stopping);
             }

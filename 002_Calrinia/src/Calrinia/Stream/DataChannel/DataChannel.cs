@@ -162,7 +162,7 @@ namespace Calrinia.Stream.DataChannel
                     OnDataReceived = Native_OnDataReceived,
                 };
 
-                return _dataChannelApi.Create(connectionHandle, description, provider, out _nativeDataChannel);
+                return _dataChannelApi.Create(connectionHandle, description, provider, ref _nativeDataChannel);
             }
         }
 

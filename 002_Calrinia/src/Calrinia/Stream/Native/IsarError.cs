@@ -1,4 +1,3 @@
-using FlatBuffers;
 using isar.protocol;
 
 using Newtonsoft.Json;

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using FlatBuffers;
 using Newtonsoft.Json;
 
 namespace Calrinia.Stream.Native

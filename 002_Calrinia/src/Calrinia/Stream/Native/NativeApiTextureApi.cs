@@ -15,12 +15,13 @@ namespace Calrinia.Stream.Native
     }
 
     /// <summary>
-    /// Implicit values 0 and 1. Inserting a member shifts them.
+    /// Implicit values 0, 1 and 2. Inserting a member shifts them.
     /// </summary>
-    internal enum GraphicsApiType
+    internal enum IsarGraphicsApiType
     {
         D3D11,
-        D3D12
+        D3D12,
+        Unity
     }
     
     internal struct GraphicsApiFrameD3D11

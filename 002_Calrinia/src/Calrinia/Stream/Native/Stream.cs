@@ -128,10 +128,10 @@ namespace Calrinia.Stream.Native
     internal struct IsarGraphicsApiFrame
     {
         public readonly FrameInfo frameInfo;
-        public readonly GraphicsApiType graphicsApiType;
+        public readonly IsarGraphicsApiType graphicsApiType;
         public readonly GraphicsApiUnion graphics;
 
-        public IsarGraphicsApiFrame(FrameInfo frameInfo, GraphicsApiType graphicsApiType, GraphicsApiUnion graphics)
+        public IsarGraphicsApiFrame(FrameInfo frameInfo, IsarGraphicsApiType graphicsApiType, GraphicsApiUnion graphics)
         {
             this.frameInfo = frameInfo;
             this.graphicsApiType = graphicsApiType;

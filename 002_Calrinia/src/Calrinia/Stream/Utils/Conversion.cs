@@ -1,5 +1,7 @@
 using Calrinia.Stream.DataChannel;
 using Calrinia.Stream.Native;
+using Calrinia.Stream.Native.Input;
+using MixedReality.Toolkit;
 using System.Runtime.CompilerServices;
 using System;
 using UnityEngine;
@@ -13,14 +15,14 @@ namespace Calrinia.Stream.Utils
     public static class Conversion
     {
 
-        public static Vector3 ToRightHanded(Vector3 v)
+        public static Vector3 ToRightHanded(this Vector3 v)
         {
             // Switches between left- and right-handed space by negating Z only; X and Y stay as
             // they are.
             return new Vector3(v.x, v.y, -v.z);
         }
 
-        public static Matrix4x4 ToRightHanded(Matrix4x4 m)
+        public static Matrix4x4 ToRightHanded(this Matrix4x4 m)
         {
             return new Matrix4x4(
                 new Vector4(m.m00, m.m01, m.m02, m.m03),
@@ -30,14 +32,14 @@ namespace Calrinia.Stream.Utils
             );
         }
 
-        public static Quaternion ToRightHanded(Quaternion q)
+        public static Quaternion ToRightHanded(this Quaternion q)
         {
             // Negating z and w together gives the same rotation as negating x and y, the usual
             // handedness flip for a mirrored Z axis.
             return new Quaternion(q.x, q.y, -q.z, -q.w);
         }
 
-        public static IsarPose ToIsar(Pose cameraRelativePose, bool convertToRightHand = true)
+        public static IsarPose ToIsar(this Pose cameraRelativePose, bool convertToRightHand = true)
         {
             IsarPose pose = new();
             var tempPosition = cameraRelativePose.position;
@@ -45,6 +47,21 @@ namespace Calrinia.Stream.Utils
             pose.Position = ToIsar(convertToRightHand ? ToRightHanded(tempPosition) : tempPosition);
             pose.Orientation = ToIsar(convertToRightHand ? ToRightHanded(tempOrientation) : tempOrientation);
             return pose;
+        }
+
+        public static IsarJointPose ToIsar(this HandJointPose pose, bool apply180UIYoda)
+        {
+            // The joint is turned half a turn about its own Y axis before the handedness switch.
+            var rotation = apply180UIYoda ? pose.Rotation * Quaternion.Euler(0, 180, 0) : pose.Rotation;
+            return new IsarJointPose(rotation.ToRightHanded().ToIsar(), pose.Position.ToRightHanded().ToIsar(), pose.Radius, IsarJointPoseAccuracy.High);
+        }
+
+        /// <summary>
+        /// Divides component by component, e.g. (96, 54) / (1920, 1080) gives (0.05, 0.05).
+        /// </summary>
+        public static Vector2 Div(this Vector2 v, Vector2 divisor)
+        {
+            return new Vector2(v.x / divisor.x, v.y / divisor.y);
         }
 
         public static IsarMatrix4x4 ToIsarProj(Matrix4x4 m)
@@ -67,12 +84,12 @@ namespace Calrinia.Stream.Utils
             value.m23 *= -1.0F;
         }
 
-        public static IsarQuaternion ToIsar(Quaternion r)
+        public static IsarQuaternion ToIsar(this Quaternion r)
         {
             return new IsarQuaternion(r.x, r.y, r.z, r.w);
         }
 
-        public static IsarVector3 ToIsar(Vector3 p)
+        public static IsarVector3 ToIsar(this Vector3 p)
         {
             return new IsarVector3(p.x, p.y, p.z);
         }

@@ -19,7 +19,7 @@ namespace Calrinia.Stream.Client
 
         private void DisconnectButtonUtilities_SessionStateChanged(SessionState newState)
         {
-            if (newState == SessionState.CONNECTED)
+            if (newState == SessionState.Running)
             {
                 DisconnectButton.gameObject.SetActive(true);
             }

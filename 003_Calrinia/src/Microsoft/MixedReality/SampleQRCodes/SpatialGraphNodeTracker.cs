@@ -1,6 +1,5 @@
 using Microsoft.MixedReality.SampleQRCodes.WindowsXR;
 using UnityEngine;
-using UnityEngine.Animations;
 
 namespace Microsoft.MixedReality.SampleQRCodes
 {

@@ -54,7 +54,7 @@ namespace Calrinia.Stream.Native.Signaling
                     SendIceCandidate = Native_SendIceCandidate
                 };
 
-                return _signalingApi.RegisterProvider(connectionHandle, provider, out _nativeSignaling);
+                return _signalingApi.RegisterProvider(connectionHandle, provider, ref _nativeSignaling);
             }
         }
 

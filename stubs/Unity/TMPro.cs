@@ -1,0 +1,51 @@
+// Stands in for TextMesh Pro (TMPro): texts with colour and font style, and the input field with its
+// end-edit event.
+using System;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace TMPro
+{
+    [Flags]
+    public enum FontStyles { Normal = 0, LowerCase = 8, UpperCase = 16 }
+
+    public abstract class TMP_Text : Graphic
+    {
+        [SerializeField] protected string m_text = string.Empty;
+        [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
+
+        public string text { get => m_text; set => m_text = value ?? string.Empty; }
+        public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
+    }
+
+    public class TextMeshProUGUI : TMP_Text { }
+
+    public class TMP_InputField : MonoBehaviour
+    {
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string> { }
+
+        [SerializeField] protected string m_Text = string.Empty;
+        [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+        private int m_CaretPosition;
+
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                m_Text = value ?? string.Empty;
+                m_CaretPosition = Math.Min(m_CaretPosition, m_Text.Length);
+            }
+        }
+
+        /// <summary>Raised with the text when editing ends (the host's "type" command, the keyboard's Enter).</summary>
+        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
+
+        public int caretPosition => m_CaretPosition;
+
+        /// <summary>Puts the caret after the text (the field has one line).</summary>
+        public void MoveToEndOfLine(bool shift, bool ctrl) => m_CaretPosition = m_Text.Length;
+    }
+}
