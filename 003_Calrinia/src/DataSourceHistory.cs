@@ -30,11 +30,6 @@ public class DataSourceHistory : DataSourceGOBase
 
     public IReadOnlyList<HistoryElement> Servers => _servers;
 
-    public override IDataSource AllocateDataSource()
-    {
-        return new DataSourceObjects();
-    }
-
     protected override void Awake()
     {
         // The type must be known before the base registers the source under it.
@@ -161,7 +156,8 @@ public class DataSourceHistory : DataSourceGOBase
     #region Changes
 
     /// <summary>
-    /// Stores the element. An entry with the same ID is filled in place instead.
+    /// Stores the element. A stored entry with the same ID that has no address yet (or the same
+    /// one) is filled in place instead; another server with that ID makes the new one get a free ID.
     /// </summary>
     public void AddEntry(HistoryElement element)
     {
@@ -169,16 +165,21 @@ public class DataSourceHistory : DataSourceGOBase
             return;
 
         var stored = _servers.FirstOrDefault(s => s.ID == element.ID);
-        if (stored != null && stored != element)
+        if (stored == null || stored != element && !string.IsNullOrEmpty(stored.Address)
+            && (stored.Address != element.Address || stored.Port != element.Port))
+        {
+            while (_servers.Any(s => s.ID == element.ID))
+            {
+                element.ID++;
+            }
+            _servers.Add(element);
+        }
+        else if (stored != element)
         {
             foreach (FieldInfo info in typeof(HistoryElement).GetFields())
             {
                 info.SetValue(stored, info.GetValue(element));
             }
-        }
-        else if (stored == null)
-        {
-            _servers.Add(element);
         }
         Publish(DataChangeType.CollectionItemAdded, true);
     }

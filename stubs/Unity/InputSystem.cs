@@ -9,8 +9,6 @@ using UnityEngine.InputSystem.LowLevel;
 
 namespace UnityEngine.InputSystem
 {
-    public enum InputActionPhase { Disabled, Waiting, Started, Performed, Canceled }
-
     /// <summary>
     /// An action with the value of its control. The host drives it with Press, Release and SetValue;
     /// while enabled it raises started and performed when the value leaves its default, performed
@@ -32,7 +30,6 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public bool enabled { get; private set; }
-        public InputActionPhase phase { get; private set; } = InputActionPhase.Disabled;
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
@@ -45,7 +42,6 @@ namespace UnityEngine.InputSystem
         {
             if (enabled) return;
             enabled = true;
-            phase = InputActionPhase.Waiting;
             // A control already actuated when the action is enabled starts it, as the engine's initial state check does.
             if (Magnitude(_value) > 0f) Actuate(null, _value);
         }
@@ -54,10 +50,8 @@ namespace UnityEngine.InputSystem
         public void Disable()
         {
             if (!enabled) return;
-            if (phase == InputActionPhase.Started || phase == InputActionPhase.Performed)
-                Raise(canceled, InputActionPhase.Canceled, null);
+            if (Magnitude(_value) > 0f) canceled?.Invoke(new CallbackContext(this, null));
             enabled = false;
-            phase = InputActionPhase.Disabled;
         }
 
         public void Press() => SetValue(1f);
@@ -76,22 +70,16 @@ namespace UnityEngine.InputSystem
 
         private void Actuate(object old, object value)
         {
+            var context = new CallbackContext(this, value);
             if (Magnitude(value) > 0f)
             {
-                if (Magnitude(old) == 0f) Raise(started, InputActionPhase.Started, value);
-                Raise(performed, InputActionPhase.Performed, value);
+                if (Magnitude(old) == 0f) started?.Invoke(context);
+                performed?.Invoke(context);
             }
-            else
+            else if (Magnitude(old) > 0f)
             {
-                Raise(canceled, InputActionPhase.Canceled, value);
-                phase = InputActionPhase.Waiting;
+                canceled?.Invoke(context);
             }
-        }
-
-        private void Raise(Action<CallbackContext> handlers, InputActionPhase newPhase, object value)
-        {
-            phase = newPhase;
-            handlers?.Invoke(new CallbackContext(this, newPhase, value));
         }
 
         public bool IsPressed() => enabled && Magnitude(_value) >= PressPoint;
@@ -123,15 +111,13 @@ namespace UnityEngine.InputSystem
         {
             private readonly object _value;
 
-            internal CallbackContext(InputAction action, InputActionPhase phase, object value)
+            internal CallbackContext(InputAction action, object value)
             {
                 this.action = action;
-                this.phase = phase;
                 _value = value;
             }
 
             public InputAction action { get; }
-            public InputActionPhase phase { get; }
             public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(_value);
         }
     }

@@ -96,8 +96,15 @@ namespace Calrinia.Stream.Client.Samples.Signaling
                 }
             }
             client.Close();
-            if (lost)
-                SetConnectionState(false);
+            try
+            {
+                if (lost)
+                    SetConnectionState(false);
+            }
+            catch (Exception e)
+            {
+                Debug.LogError($"[SampleSignaling]: {e.Message}");
+            }
         }
 
         private void HandleMessage(string line)
