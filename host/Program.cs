@@ -63,7 +63,11 @@ namespace Host
                         field.onEndEdit.Invoke(field.text);
                         break;
                     case "click":
-                        Find(rest).GetComponent<PressableButton>().Click();
+                        var clicked = Find(rest);
+                        if (clicked.TryGetComponent(out PressableButton button)) button.Click(); else UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(clicked);
+                        break;
+                    case "slide":
+                        Scene.Slide(Find(words[1]), float.Parse(words[2], CultureInfo.InvariantCulture));
                         break;
                     case "select":
                         Find(words[1]).GetComponent<ToggleCollection>().SetSelection(int.Parse(words[2]));
@@ -171,7 +175,9 @@ namespace Host
                 for (int i = 0; i < tabs.transform.childCount; i++)
                 {
                     var tab = tabs.transform.GetChild(i).GetComponent<PressableButton>();
-                    text.AppendLine($"Tab {tab.name}{(tab.IsToggled ? " [selected]" : "")}");
+                    var tabLabel = tab.GetComponentInChildren<TMP_Text>();
+                    var tabIcon = tab.GetComponentInChildren<Image>();
+                    text.AppendLine($"Tab {tab.name}: {tabLabel?.text}, icon {tabIcon?.sprite?.name ?? "-"}{(tab.IsToggled ? " [selected]" : "")}");
                 }
             }
             var dialog = DialogPool.OpenDialog;
@@ -185,7 +191,7 @@ namespace Host
             text.AppendLine($"Session: {client.SessionState}");
             if (stream.activeInHierarchy)
             {
-                Texts(Find("Panel/Stream/Legend").transform, "Panel/Stream/Legend", text);
+                Legend(text);
             }
             var image = Find("Panel/Stream/Image").GetComponent<RawImage>();
             if (image.texture is Texture2D texture && texture.RawData != null)
@@ -202,7 +208,32 @@ namespace Host
                 text.AppendLine($"Texture: {texture.width}x{texture.height}, scale {image.transform.localScale.y}, mean colour {r / pixels},{g / pixels},{b / pixels}");
             }
             text.AppendLine($"Cursor: {Cursor.lockState}, {(Cursor.visible ? "visible" : "hidden")}; window: {Screen.fullScreenMode}");
+            text.Append(Scene.PanelState());
             return text.ToString();
+        }
+
+        /// <summary>
+        /// One word a legend entry: on or off by its colour; the controller icons by sprite.
+        /// </summary>
+        private static void Legend(StringBuilder text)
+        {
+            var legend = Find("Panel/Stream/Legend").transform;
+            text.Append("Legend:");
+            for (int i = 0; i < legend.childCount; i++)
+            {
+                var child = legend.GetChild(i);
+                var visual = child.GetComponent<BindingVisualController>();
+                var image = child.GetComponent<Image>();
+                if (visual != null)
+                {
+                    text.Append($" {child.name.Replace("Visual", "")}={(visual.ActionNameText.color == Color.white ? "on" : "off")}");
+                }
+                else if (image != null)
+                {
+                    text.Append($" {child.name}={image.sprite?.name ?? "-"}/{(image.color == Color.white ? "on" : "off")}");
+                }
+            }
+            text.AppendLine();
         }
 
         private static void Texts(Transform parent, string path, StringBuilder text)

@@ -26,8 +26,8 @@ public class DataConsumerPassthroughSettings : DataConsumerCustomBase
 
     protected override void ProcessDataChanged(IDataSource dataSource, string resolvedKeyPath, string localKeyPath, object value, DataChangeType dataChangeType)
     {
-        // The value must be a boxed int; it is used directly as the toggle index.
-        var settingIndex = (int)value;
+        // The toggle index: the int, enum or bool (off 0, on 1) stored at the key path.
+        var settingIndex = Convert.ToInt32(value);
         _appModeSettings.SetSelection(settingIndex, true);
     }
 

@@ -283,6 +283,14 @@ namespace MixedReality.Toolkit.UX
             }
             return _current = new Dialog();
         }
+
+        private void OnDestroy()
+        {
+            if (OpenDialog == _current)
+            {
+                OpenDialog = null;
+            }
+        }
     }
 
     public class CanvasProxyInteractor : XRBaseInteractor

@@ -18,7 +18,13 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get; private set; }
 
-        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+        /// <summary>Selecting an input field raises its select event.</summary>
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            if (selected == currentSelectedGameObject) return;
+            currentSelectedGameObject = selected;
+            if (selected != null && selected.TryGetComponent(out TMPro.TMP_InputField field)) field.OnSelect();
+        }
 
         private void OnEnable()
         {

@@ -133,6 +133,13 @@ namespace UnityEngine.InputSystem
         /// <summary>"Map/Action", or a lone action name matching an action of any map.</summary>
         public InputAction FindAction(string actionNameOrId) => FindOrCreate(actionNameOrId);
 
+        /// <summary>A new scene starts with new actions and no devices, as a new run of the engine does.</summary>
+        internal static void Reset()
+        {
+            lock (s_Actions) s_Actions.Clear();
+            InputSystem.RemoveAll();
+        }
+
         internal static InputAction FindOrCreate(string path)
         {
             lock (s_Actions)
@@ -232,19 +239,22 @@ namespace UnityEngine.InputSystem
     public class InputDevice : InputControl
     {
         private object _state;
+        protected int _stateFrame = -1; // the frame that first reads the state (input is read at the start of a frame)
 
         /// <summary>The state last given to InputState.Change.</summary>
         public void CopyState<TState>(out TState state) where TState : struct
         {
-            lock (this) state = _state is TState s ? s : default;
+            lock (this) state = ReadState(_state) is TState s ? s : default;
         }
+
+        internal virtual object ReadState(object state) => state;
 
         internal override void WriteValueFromObject(object state) => ApplyState(state);
 
         /// <summary>Keeps a new state and gives each field's value to the child control of the same name.</summary>
         internal virtual void ApplyState(object state)
         {
-            lock (this) _state = state;
+            lock (this) { _state = state; _stateFrame = Time.frameCount + 1; }
             foreach (var field in state.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
             {
                 var controlType = ControlTypeFor(field.FieldType);
@@ -268,7 +278,12 @@ namespace UnityEngine.InputSystem
     }
 
     /// <summary>The mouse; the host adds it, sets its state with InputState.Change, and CopyState reads it back.</summary>
-    public class Mouse : InputDevice { }
+    public class Mouse : InputDevice
+    {
+        /// <summary>Movement and scroll count only in the frame that reads them first, as the engine resets them each frame.</summary>
+        internal override object ReadState(object state) =>
+            state is MouseState m && _stateFrame != Time.frameCount ? m with { delta = Vector2.zero, scroll = Vector2.zero } : state;
+    }
 
     public static class InputSystem
     {
@@ -294,6 +309,11 @@ namespace UnityEngine.InputSystem
         public static void RemoveDevice(InputDevice device)
         {
             lock (s_Devices) s_Devices.Remove(device);
+        }
+
+        internal static void RemoveAll()
+        {
+            lock (s_Devices) s_Devices.Clear();
         }
     }
 }

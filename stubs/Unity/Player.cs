@@ -286,6 +286,7 @@ namespace UnityEngine
             s_FrameDepth = 0;
             s_MainThread = null;
             Time.Reset();
+            UnityEngine.InputSystem.InputActionAsset.Reset();
             Screen.Reset();
             Cursor.Reset();
             Application.Reset();

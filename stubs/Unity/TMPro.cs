@@ -1,5 +1,5 @@
 // Stands in for TextMesh Pro (TMPro): texts with colour and font style, and the input field with its
-// end-edit event.
+// select and end-edit events.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -25,9 +25,12 @@ namespace TMPro
     {
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
+        [Serializable]
+        public class SelectionEvent : UnityEvent<string> { }
 
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+        [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
         private int m_CaretPosition;
 
         public string text
@@ -42,6 +45,11 @@ namespace TMPro
 
         /// <summary>Raised with the text when editing ends (the host's "type" command, the keyboard's Enter).</summary>
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
+
+        /// <summary>Raised with the text when the event system selects the field.</summary>
+        public SelectionEvent onSelect { get => m_OnSelect; set => m_OnSelect = value; }
+
+        internal void OnSelect() => m_OnSelect.Invoke(m_Text);
 
         public int caretPosition => m_CaretPosition;
 

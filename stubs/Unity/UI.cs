@@ -1,5 +1,5 @@
 // Stands in for the engine's UnityEngine.UI: graphics (Image, RawImage), the scroll view, the layout
-// rebuilder (nothing to compute here) and the colour block of selectables.
+// rebuilder (nothing to compute here), the content size fitter and the colour block of selectables.
 using System;
 using UnityEngine.Events;
 
@@ -48,6 +48,24 @@ namespace UnityEngine.UI
                 m_NormalizedPosition.y = value;
                 m_OnValueChanged.Invoke(m_NormalizedPosition);
             }
+        }
+    }
+
+    /// <summary>
+    /// Each frame makes its rect as tall as its content: its active children stacked, as a vertical
+    /// layout group on the same object lays them out.
+    /// </summary>
+    public class ContentSizeFitter : MonoBehaviour
+    {
+        private void Update()
+        {
+            float height = 0f;
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                if (transform.GetChild(i) is RectTransform child && child.gameObject.activeSelf) height += child.rect.height;
+            }
+            var rect = (RectTransform)transform;
+            rect.sizeDelta = new Vector2(rect.sizeDelta.x, height);
         }
     }
 

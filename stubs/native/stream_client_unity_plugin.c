@@ -753,7 +753,10 @@ EXPORT int32_t StreamClient_SendSpatialInput(IsarHandle handle, uint32_t type, u
     append_floats(line, sizeof line, "pointer", &pointerPose.position.x, 3);
     append_floats(line, sizeof line, "tip", &tipPose.position.x, 3);
     append_floats(line, sizeof line, "indexTip", &handData.joints[10].position.x, 3);
+    int joints = 0; /* joints given: those with a radius */
+    for (int i = 0; i < 26; i++) joints += handData.joints[i].radius > 0;
     size_t len = strlen(line);
+    len += snprintf(line + len, sizeof line - len, " joints=%d", joints);
     for (uint32_t i = 0; i < axis1DLength && len < sizeof line; i++) {
         char v[32];
         fmt_float(v, sizeof v, axis1D[i].value);

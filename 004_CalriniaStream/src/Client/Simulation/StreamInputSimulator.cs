@@ -319,18 +319,25 @@ namespace Calrinia.Stream.Client.Simulation
         }
 
         /// <summary>
-        /// Puts both hands and the camera back where they started and forgets which hands were
-        /// detected, so a shown hand is detected again. Shown hands stay shown.
+        /// Puts both hands (hidden) and the camera back where they started and forgets which hands
+        /// were detected, and switches the spatial mouse off: a new session has been told of
+        /// neither, so each is detected again once the user shows or switches it on while connected.
         /// </summary>
         public void ResetControls()
         {
+            if (_spatialMouseEnabled)
+            {
+                _spatialMouseEnabled = false;
+                SpatialMouseModeChanged?.Invoke(false);
+            }
+            LoseHands();
             foreach (var hand in new[] { _left, _right })
             {
                 if (hand == null)
                     continue;
                 hand.Position = hand.DefaultPosition;
                 hand.Euler = Vector3.zero;
-                hand.Detected = hand.TriggerPressed = false;
+                hand.Shown = false;
             }
             Camera mainCamera = Camera.main;
             if (_cameraStartKnown && mainCamera != null)

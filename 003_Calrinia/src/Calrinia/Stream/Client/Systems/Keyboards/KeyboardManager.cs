@@ -20,7 +20,8 @@ namespace Calrinia.Stream.Client.Systems.Keyboards
         public bool IsShifted => _isShifted;
         public bool IsShowingAdditionalKeys => _isShowingAdditionalKeys;
 
-        private void Start()
+        // In Awake, so the keys work as soon as a field shows the keyboard.
+        private void Awake()
         {
             InitKeyboard();
         }
