@@ -1,5 +1,6 @@
 using MixedReality.Toolkit.Data;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -42,6 +43,17 @@ public abstract class DataConsumerCommandDispatcherBase : DataConsumerGOBase
             Debug.LogWarning($"[{GetType().Name}]: No data controller for command {command}");
             return;
         }
-        DataController.ProcessCommand(command, _dataObject, optionalParameters);
+        // A command is one change set of the dispatcher's sources: lists redraw once it is done, so
+        // the row that sent it keeps its data while the controller works.
+        var sources = DataSources.Values.Distinct().ToList();
+        sources.ForEach(source => source.DataChangeSetBegin());
+        try
+        {
+            DataController.ProcessCommand(command, _dataObject, optionalParameters);
+        }
+        finally
+        {
+            sources.ForEach(source => source.DataChangeSetEnd());
+        }
     }
 }

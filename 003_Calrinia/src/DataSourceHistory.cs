@@ -118,7 +118,7 @@ public class DataSourceHistory : DataSourceGOBase
 
     public bool DoesServerExist(string address, uint port, out HistoryElement element)
     {
-        element = _servers.FirstOrDefault(s => s.Address == address && s.Port == port);
+        element = Shown.FirstOrDefault(s => s.Address == address && s.Port == port);
         return element != null;
     }
 
@@ -128,7 +128,7 @@ public class DataSourceHistory : DataSourceGOBase
     /// </summary>
     public bool DoesServerExist(HistoryElement server, out HistoryElement element)
     {
-        element = _servers.FirstOrDefault(s => s.ID != server.ID && s.Address == server.Address && s.Port == server.Port);
+        element = Shown.FirstOrDefault(s => s.ID != server.ID && s.Address == server.Address && s.Port == server.Port);
         return element != null;
     }
 
@@ -148,8 +148,15 @@ public class DataSourceHistory : DataSourceGOBase
 
     internal string GetServersSerialized()
     {
-        return JsonUtility.ToJson(new SavedHistory { Servers = _servers });
+        return JsonUtility.ToJson(new SavedHistory { Servers = Shown.ToList() });
     }
+
+    /// <summary>
+    /// The entries shown in the history or the bookmarks. Another one (a deleted server that is no
+    /// bookmark, an abandoned new bookmark) is not known any more: it is not saved and goes when the
+    /// next entry is added.
+    /// </summary>
+    private IEnumerable<HistoryElement> Shown => _servers.Where(s => s.IsTrackedInHistory || s.IsBookmarked);
 
     #endregion
 
@@ -164,6 +171,7 @@ public class DataSourceHistory : DataSourceGOBase
         if (element == null)
             return;
 
+        _servers.RemoveAll(s => s.ID != element.ID && !s.IsTrackedInHistory && !s.IsBookmarked);
         var stored = _servers.FirstOrDefault(s => s.ID == element.ID);
         if (stored == null || stored != element && !string.IsNullOrEmpty(stored.Address)
             && (stored.Address != element.Address || stored.Port != element.Port))

@@ -1064,6 +1064,8 @@ static int32_t signaling_set_connection_state(void *instance, int32_t connected)
     SignalingInstance *s = find_signaling(instance);
     if (s) {
         s->linkDown = !connected;
+        /* a running connection ends with its signaling link: the reader sees the socket close */
+        if (!connected && s->conn && s->conn->sock >= 0) shutdown(s->conn->sock, SHUT_RDWR);
         pthread_cond_broadcast(&g_cv);
     }
     pthread_mutex_unlock(&g_mu);
