@@ -33,13 +33,7 @@ namespace Calrinia.Tests
 
         private static StreamClient Client => ((StreamDesktopClient)HostScene.Get<StreamClientManager>("App/Client").Client).StreamClient;
 
-        private static void Run(params string[] lines)
-        {
-            foreach (var line in lines)
-            {
-                Host.Program.Run(line);
-            }
-        }
+        private static void Run(params string[] lines) => Array.ForEach(lines, line => Host.Program.Run(line));
 
         /// <summary>A key press: down for one frame, then up.</summary>
         private static void Toggle(string action) => Run($"press {action}", "frames 1", $"release {action}", "frames 1");
@@ -81,15 +75,9 @@ namespace Calrinia.Tests
         {
             var stream = new MemoryStream();
             var writer = new BinaryWriter(stream);
-            foreach (var value in values)
+            foreach (dynamic value in values)
             {
-                switch (value)
-                {
-                    case int i: writer.Write(i); break;
-                    case ushort u: writer.Write(u); break;
-                    case float f: writer.Write(f); break;
-                    case bool b: writer.Write(b); break;
-                }
+                writer.Write(value);
             }
             return Convert.ToHexString(stream.ToArray()).ToLowerInvariant();
         }

@@ -27,7 +27,8 @@ namespace Calrinia.Tests
                 ColorSpaceSetting.Gamma, false, IsarControllerType.IsarXRControllerType_Meta_Quest_3_Controller, new List<IceServerSettings>(), null));
             client.StartConnection("127.0.0.1", (uint)server.Port, 5);
 
-            for (int i = 0; i < 300 && !(client.SessionState == SessionState.Running && Host.Program.Find("Panel/Stream/Disconnect").activeSelf); i++)
+            var image = HostScene.Get<UnityEngine.UI.RawImage>("Panel/Stream/Image");
+            for (int i = 0; i < 300 && !(client.SessionState == SessionState.Running && Host.Program.Find("Panel/Stream/Disconnect").activeSelf && image.texture != null); i++)
             {
                 Host.Program.Frames(1);
             }
