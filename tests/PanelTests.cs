@@ -34,7 +34,7 @@ namespace Calrinia.Tests
         }
 
         [Fact]
-        public void ViewModePlacesAndScalesThePanelInFrontOfTheCameraFacingAway()
+        public void View_mode_places_and_scales_the_panel_in_front_of_the_camera_facing_away()
         {
             HostScene.Start();
             var panel = HostScene.Get<PanelViewModeManager>("Panel");
@@ -53,7 +53,7 @@ namespace Calrinia.Tests
         }
 
         [Fact]
-        public void FollowButtonKeepsThePanelInFrontOfTheMovingCameraUntilTurnedOff()
+        public void Follow_button_keeps_the_panel_in_front_of_the_moving_camera_until_turned_off()
         {
             HostScene.Start();
             var panel = Host.Program.Find("Panel").transform;
@@ -71,7 +71,7 @@ namespace Calrinia.Tests
         }
 
         [Fact]
-        public void LegendToggleSwapsExpandedAndMinimizedPartsAndIcon()
+        public void Legend_toggle_swaps_expanded_and_minimized_parts_and_icon()
         {
             HostScene.Start();
             Host.Program.Find("Panel/Stream").SetActive(true);
@@ -94,7 +94,7 @@ namespace Calrinia.Tests
         }
 
         [Fact]
-        public void SliderShowsOnlyForAListTallerThanThePageAndFollowsIt()
+        public void Slider_shows_only_for_a_list_taller_than_the_page_and_follows_it()
         {
             HostScene.Start();
             var prefab = Scene.Prefab("Page");
@@ -124,7 +124,7 @@ namespace Calrinia.Tests
         }
 
         [Fact]
-        public void HandMeshHidesWhileItsControllerActionIsPressed()
+        public void Hand_mesh_hides_while_its_controller_action_is_pressed()
         {
             HostScene.Start();
             var left = HostScene.Get<RiggedHandMeshVisualizer>("Hands/Left/Mesh");
@@ -138,7 +138,7 @@ namespace Calrinia.Tests
         }
 
         [Fact]
-        public void InvisibleLayerIsOnOnlyWhileADialogIsOpen()
+        public void Invisible_layer_is_on_only_while_a_dialog_is_open()
         {
             HostScene.Start();
             var layer = Host.Program.Find("Main Camera/InvisibleLayer");
@@ -155,7 +155,7 @@ namespace Calrinia.Tests
         }
 
         [Fact]
-        public void KeyboardTypesIntoTheAddressFieldAndEnterEndsTheEdit()
+        public void Keyboard_types_into_the_address_field_and_enter_ends_the_edit()
         {
             HostScene.Start();
             var keyboard = Host.Program.Find("Panel/Keyboard");
@@ -182,7 +182,7 @@ namespace Calrinia.Tests
         }
 
         [Fact]
-        public void KeyPressSendsItsShownValueInTheShiftCase()
+        public void Key_press_sends_its_shown_value_in_the_shift_case()
         {
             HostScene.Start();
             Run("click Panel/Menu/Pages/0/IpInput");
@@ -198,7 +198,7 @@ namespace Calrinia.Tests
         }
 
         [Fact]
-        public void VirtualKeyboardIsPlacedInFrontOfTheCameraOrAtItsSpawnPoint()
+        public void Virtual_keyboard_is_placed_in_front_of_the_camera_or_at_its_spawn_point()
         {
             HostScene.Start();
             var keyboard = Host.Program.Find("Panel/Keyboard").transform;

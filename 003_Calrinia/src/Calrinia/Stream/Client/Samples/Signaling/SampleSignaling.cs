@@ -29,8 +29,23 @@ namespace Calrinia.Stream.Client.Samples.Signaling
             {
                 _client = client;
             }
-            // Connecting and reading run on their own thread, so the caller is never blocked.
-            _readerThread = new Thread(() => Run(client, ipAddress, port)) { IsBackground = true, Name = "SampleSignaling" };
+            try
+            {
+                // The link is up before Start returns, so the offer that follows is not lost.
+                client.Connect(ipAddress, (int)port);
+                lock (_lock)
+                {
+                    if (_client != client)
+                        return;
+                    _writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.Log($"[SampleSignaling]: {e.Message}");
+            }
+            // Reading runs on its own thread, so the caller is not blocked by it.
+            _readerThread = new Thread(() => Run(client)) { IsBackground = true, Name = "SampleSignaling" };
             _readerThread.Start();
         }
 
@@ -57,21 +72,12 @@ namespace Calrinia.Stream.Client.Samples.Signaling
             Send($"<{Tokens.ICE_CANDIDATE} {Tokens.ICE_MID}=\"{Escape(mId)}\" {Tokens.ICE_MLINE_INDEX}=\"{mLineIndex}\">{Escape(candidate)}</{Tokens.ICE_CANDIDATE}>");
         }
 
-        private void Run(TcpClient client, string ipAddress, uint port)
+        private void Run(TcpClient client)
         {
             try
             {
-                client.Connect(ipAddress, (int)port);
-                var stream = client.GetStream();
-                lock (_lock)
-                {
-                    if (_client != client)
-                        return;
-                    _writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
-                }
-                SetConnectionState(true);
-
-                var reader = new StreamReader(stream, Encoding.UTF8);
+                SetConnectionState(client.Connected);
+                var reader = new StreamReader(client.GetStream(), Encoding.UTF8);
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
