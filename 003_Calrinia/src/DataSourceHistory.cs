@@ -237,7 +237,7 @@ public class DataSourceHistory : DataSourceGOBase
 
     private static FieldInfo GetField(string name)
     {
-        return typeof(HistoryElement).GetField(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+        return typeof(HistoryElement).GetField(name, BindingFlags.Public | BindingFlags.Instance);
     }
 
     /// <summary>

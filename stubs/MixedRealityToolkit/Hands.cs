@@ -12,7 +12,6 @@ namespace MixedReality.Toolkit
 {
     public enum Handedness
     {
-        None = 0,
         Left = 1,
         Right = 2
     }
@@ -81,10 +80,7 @@ namespace MixedReality.Toolkit
         public static IHandsAggregatorSubsystem HandsAggregator { get; } = new SimulatedHandsAggregator();
     }
 
-    /// <summary>
-    /// An open right hand laid around the pose of the simulated controller whose device name holds "Left" or
-    /// "Right" (the left hand is its mirror): joint offsets in metres in the controller's space.
-    /// </summary>
+    /// <summary>An open hand around the pose of the simulated controller named for that side (offsets in metres).</summary>
     internal sealed class SimulatedHandsAggregator : IHandsAggregatorSubsystem
     {
         private static readonly Vector3[] RightHandOffsets =

@@ -55,8 +55,8 @@ namespace MixedReality.Toolkit.SpatialManipulation
         [SerializeField]
         private Vector3 worldOffset = new Vector3(0, 0, 1);
 
-        public SolverOrientationType OrientationType { get => orientationType; set => orientationType = value; }
-        public Vector3 WorldOffset { get => worldOffset; set => worldOffset = value; }
+        public SolverOrientationType OrientationType { set => orientationType = value; }
+        public Vector3 WorldOffset { set => worldOffset = value; }
 
         public override void SolverUpdate(Transform target)
         {

@@ -16,10 +16,7 @@ namespace MixedReality.Toolkit.UX
         OneWayToggle
     }
 
-    /// <summary>
-    /// A button the host presses with <see cref="Click"/>: when toggleable it flips its toggled state, then it
-    /// raises <see cref="OnClicked"/>. A disabled or hidden button ignores clicks.
-    /// </summary>
+    /// <summary>A button the host presses with <see cref="Click"/>.</summary>
     public class PressableButton : MonoBehaviour
     {
         public ToggleType ToggleMode = ToggleType.Button;
@@ -65,10 +62,7 @@ namespace MixedReality.Toolkit.UX
         }
     }
 
-    /// <summary>
-    /// Buttons of which one is toggled: a click on one, or <see cref="SetSelection"/>, selects it, and a
-    /// change of the selected index raises <see cref="OnToggleSelected"/>.
-    /// </summary>
+    /// <summary>Buttons of which one is toggled.</summary>
     public class ToggleCollection : MonoBehaviour
     {
         [SerializeField]
@@ -76,7 +70,7 @@ namespace MixedReality.Toolkit.UX
 
         public UnityEvent<int> OnToggleSelected = new UnityEvent<int>();
 
-        public List<PressableButton> Toggles { get => toggles; set => toggles = value; }
+        public List<PressableButton> Toggles { get => toggles; }
         public int CurrentIndex { get; private set; } = -1;
 
         protected virtual void Awake()
@@ -110,13 +104,11 @@ namespace MixedReality.Toolkit.UX
 
     public class SliderEventData
     {
-        public SliderEventData(float oldValue, float newValue)
+        public SliderEventData(float newValue)
         {
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public float OldValue { get; }
         public float NewValue { get; }
     }
 
@@ -137,9 +129,8 @@ namespace MixedReality.Toolkit.UX
                 {
                     return;
                 }
-                float oldValue = this.value;
                 this.value = value;
-                OnValueUpdated.Invoke(new SliderEventData(oldValue, value));
+                OnValueUpdated.Invoke(new SliderEventData(value));
             }
         }
     }
@@ -154,15 +145,9 @@ namespace MixedReality.Toolkit.UX
     public class DialogButtonEventArgs
     {
         public DialogButtonType ButtonType { get; set; }
-        public string ButtonText { get; set; }
-        public IDialog Dialog { get; set; }
     }
 
-    public class DialogDismissedEventArgs
-    {
-        public DialogButtonEventArgs Choice { get; set; }
-        public IDialog Dialog { get; set; }
-    }
+    public class DialogDismissedEventArgs { }
 
     public interface IDialog
     {
@@ -176,10 +161,7 @@ namespace MixedReality.Toolkit.UX
         void Dismiss();
     }
 
-    /// <summary>
-    /// A dialog with a header, a body and up to three buttons. <see cref="Show"/> prints it; the host presses a
-    /// button by its label with <see cref="Press"/>, which runs the button's action and dismisses the dialog.
-    /// </summary>
+    /// <summary>A dialog that <see cref="Show"/> prints; the host presses a button by its label with <see cref="Press"/>.</summary>
     public class Dialog : IDialog
     {
         private readonly List<(DialogButtonType type, string label, Action<DialogButtonEventArgs> action)> _buttons = new List<(DialogButtonType, string, Action<DialogButtonEventArgs>)>();
@@ -224,13 +206,10 @@ namespace MixedReality.Toolkit.UX
             {
                 return false;
             }
-            var args = new DialogButtonEventArgs { ButtonType = button.type, ButtonText = button.label, Dialog = this };
-            button.action?.Invoke(args);
-            Dismiss(args);
+            button.action?.Invoke(new DialogButtonEventArgs { ButtonType = button.type });
+            Dismiss();
             return true;
         }
-
-        public void Dismiss() => Dismiss(null);
 
         public override string ToString()
         {
@@ -247,7 +226,7 @@ namespace MixedReality.Toolkit.UX
             return this;
         }
 
-        private void Dismiss(DialogButtonEventArgs choice)
+        public void Dismiss()
         {
             if (IsDismissed)
             {
@@ -258,7 +237,7 @@ namespace MixedReality.Toolkit.UX
             {
                 DialogPool.OpenDialog = null;
             }
-            OnDismissed?.Invoke(new DialogDismissedEventArgs { Choice = choice, Dialog = this });
+            OnDismissed?.Invoke(new DialogDismissedEventArgs());
         }
     }
 

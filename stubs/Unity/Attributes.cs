@@ -1,6 +1,5 @@
-// Stands in for the engine's attributes that the project puts on its classes, fields and methods
-// (UnityEngine, UnityEngine.Scripting, AOT). They change nothing here, except that JsonUtility writes
-// [SerializeField] fields and the player loop orders behaviours by [DefaultExecutionOrder].
+// Stands in for the engine's attributes (UnityEngine, UnityEngine.Scripting, AOT); only [SerializeField]
+// (JsonUtility) and [DefaultExecutionOrder] (the player loop) change anything here.
 using System;
 
 namespace UnityEngine
@@ -17,7 +16,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class SpaceAttribute : Attribute
     {
-        public SpaceAttribute() { }
         public SpaceAttribute(float height) { }
     }
 

@@ -1,7 +1,5 @@
-// Stands in for the engine's Object.Instantiate: a deep copy of a GameObject hierarchy with every component
-// and all its fields (public and private, up the class chain). References that lead inside the copied
-// hierarchy (GameObjects, Components, Transforms, also inside lists, arrays, serializable objects and
-// listeners' targets) are re-pointed to the copies; references outside it are kept.
+// Stands in for the engine's Object.Instantiate: a deep copy of a GameObject hierarchy and all its fields;
+// references inside the copied hierarchy are re-pointed to the copies, references outside it are kept.
 #pragma warning disable SYSLIB0050 // the engine's rules are written in terms of [Serializable] and [NonSerialized]
 using System;
 using System.Collections;
@@ -24,8 +22,7 @@ namespace UnityEngine
             typeof(Object), typeof(GameObject), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform),
         };
 
-        /// <summary>Copies the original's whole GameObject (for a component, returns that component of the copy). Under a parent the
-        /// copy keeps the original's local pose; without one, its world pose. The copy wakes (Awake, OnEnable) when it is live.</summary>
+        /// <summary>Copies the original's whole GameObject (for a component, returns that component of the copy).</summary>
         internal static Object Instantiate(Object original, Transform parent)
         {
             if (ReferenceEquals(original, null) || original.m_Destroyed)

@@ -32,10 +32,7 @@ namespace UnityEngine
         /// <summary>Called once when the object is destroyed (after messages), to free what it holds.</summary>
         internal virtual void OnDestroyedInternal() { }
 
-        /// <summary>A deep copy (see Cloner); a copy of a component is that component of the copied object.</summary>
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null);
-
-        /// <summary>A deep copy placed under parent with the original's local pose.</summary>
+        /// <summary>A deep copy (see Cloner) placed under parent with the original's local pose.</summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Instantiate(original, parent);
 
         /// <summary>Destroys at the end of the current frame when called during a frame, at once otherwise.</summary>
@@ -55,7 +52,6 @@ namespace UnityEngine
 
         public static bool operator ==(Object x, Object y) => CompareBaseObjects(x, y);
         public static bool operator !=(Object x, Object y) => !CompareBaseObjects(x, y);
-        public static implicit operator bool(Object exists) => !ReferenceEquals(exists, null) && !exists.m_Destroyed;
 
         public override bool Equals(object other)
         {
@@ -65,7 +61,6 @@ namespace UnityEngine
         }
 
         public override int GetHashCode() => m_InstanceID;
-        public override string ToString() => $"{name} ({GetType().FullName})";
     }
 
     /// <summary>A scene object: a name, an active flag, a tag and a list of components (its Transform first).</summary>
@@ -77,8 +72,6 @@ namespace UnityEngine
         /// <summary>Set on the root of a prefab (Player.MarkAsPrefab) and on a copy being built: such a hierarchy does not wake and is not found.</summary>
         internal bool m_IsPrefabAsset;
         private string m_Tag = "Untagged";
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(name, true) { }
 
@@ -274,10 +267,8 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => m_GameObject != null ? m_GameObject.GetComponent<T>() : default;
-        public Component GetComponent(Type type) => m_GameObject?.GetComponent(type);
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
@@ -342,7 +333,6 @@ namespace UnityEngine
         public Transform parent
         {
             get => m_Parent;
-            set => SetParent(value, true);
         }
 
         internal Transform root
@@ -365,7 +355,6 @@ namespace UnityEngine
 
         public Quaternion localRotation
         {
-            get => m_LocalRotation;
             set => m_LocalRotation = Quaternion.Normalize(value);
         }
 
@@ -397,8 +386,6 @@ namespace UnityEngine
         internal Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         internal Matrix4x4 localToWorldMatrix
         {
@@ -411,10 +398,7 @@ namespace UnityEngine
 
         internal Matrix4x4 worldToLocalMatrix => Matrix4x4.Inverse(localToWorldMatrix);
 
-        public void SetParent(Transform parent) => SetParent(parent, true);
-
-        /// <summary>Moves this transform under parent (null: to the root), last among its children; keeps the world pose when worldPositionStays.
-        /// Entering or leaving the live scene sends the matching messages.</summary>
+        /// <summary>Moves this transform under parent (null: to the root), last among its children.</summary>
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (!ReferenceEquals(parent, null) && parent.m_Destroyed) parent = null;
@@ -502,10 +486,7 @@ namespace UnityEngine
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
     }
 
-    /// <summary>
-    /// A Transform with a UI rectangle: anchors (fractions of the parent's rectangle), pivot, anchored position
-    /// and size delta; the offsets and the rectangle are computed from them.
-    /// </summary>
+    /// <summary>A Transform with a UI rectangle computed from anchors, pivot, anchored position and size delta.</summary>
     public sealed class RectTransform : Transform
     {
         private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
@@ -515,10 +496,7 @@ namespace UnityEngine
 
         internal RectTransform() { }
 
-        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
-        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
         /// <summary>Position of the pivot relative to the anchors' reference point.</summary>
         public Vector2 anchoredPosition

@@ -1,8 +1,5 @@
-// Stands in for the engine's coroutines (Coroutine, YieldInstruction, WaitForEndOfFrame).
-// StartCoroutine may be called from any thread: off the frame loop's thread the coroutine is queued and
-// starts at the next frame. `yield return null` resumes in the next frame after Update; WaitForEndOfFrame
-// at the end of this frame (or of the next one, when yielded between frames); a yielded IEnumerator runs
-// nested; a yielded Coroutine is waited for.
+// Stands in for the engine's coroutines (Coroutine, YieldInstruction, WaitForEndOfFrame); off the frame
+// loop's thread StartCoroutine queues the coroutine for the next frame.
 using System;
 using System.Collections;
 using System.Collections.Generic;

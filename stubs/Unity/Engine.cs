@@ -5,24 +5,16 @@ using System.IO;
 
 namespace UnityEngine
 {
-    /// <summary>Writes each message as a line to standard output (or to Debug.Output when the host sets one).</summary>
+    /// <summary>Writes each message as a line to standard output.</summary>
     public static class Debug
     {
         private static readonly object s_Gate = new object();
-        private static TextWriter s_Output;
-
-        /// <summary>Where messages go: the current standard output unless the host or a test sets another writer (TextWriter.Null for nowhere).</summary>
-        public static TextWriter Output
-        {
-            get => s_Output ?? Console.Out;
-            set => s_Output = value;
-        }
 
         private static void Write(string prefix, object message, string detail = null)
         {
             lock (s_Gate)
             {
-                var w = Output;
+                var w = Console.Out;
                 w.WriteLine(prefix + (message == null ? "Null" : message.ToString()));
                 if (detail != null) w.WriteLine(detail);
                 w.Flush();
@@ -38,11 +30,10 @@ namespace UnityEngine
             Write("[Exception] ", exception == null ? "null" : $"{exception.GetType().Name}: {exception.Message}", exception?.ToString());
     }
 
-    /// <summary>Application folders; the host may set both.</summary>
+    /// <summary>Application folders; the host may set the persistent one.</summary>
     public static class Application
     {
         private static string s_PersistentDataPath;
-        private static string s_StreamingAssetsPath;
 
         /// <summary>~/.config/unity3d/DefaultCompany/Calrinia (created when read) unless set.</summary>
         public static string persistentDataPath
@@ -57,17 +48,12 @@ namespace UnityEngine
             set => s_PersistentDataPath = value;
         }
 
-        /// <summary>StreamingAssets beside the program unless set.</summary>
-        public static string streamingAssetsPath
-        {
-            get => s_StreamingAssetsPath ?? Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-            set => s_StreamingAssetsPath = value;
-        }
+        /// <summary>StreamingAssets beside the program.</summary>
+        public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
         internal static void Reset()
         {
             s_PersistentDataPath = null;
-            s_StreamingAssetsPath = null;
         }
     }
 
@@ -88,7 +74,7 @@ namespace UnityEngine
         }
     }
 
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+    public enum CursorLockMode { None = 0, Locked = 1 }
 
     /// <summary>The mouse pointer's lock state and visibility, as the program sets them.</summary>
     public static class Cursor
@@ -106,18 +92,9 @@ namespace UnityEngine
     /// <summary>A perspective camera over the whole screen; draws nothing.</summary>
     public class Camera : Behaviour
     {
-        private float m_Aspect = -1f;
-
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-
-        /// <summary>Screen width over height unless set.</summary>
-        public float aspect
-        {
-            get => m_Aspect > 0f ? m_Aspect : (Screen.height > 0 ? (float)Screen.width / Screen.height : 1f);
-            set => m_Aspect = value;
-        }
+        public float fieldOfView { get; } = 60f;
+        public float nearClipPlane { get; } = 0.3f;
+        public float farClipPlane { get; } = 1000f;
 
         /// <summary>The first enabled camera on an active object of the scene tagged "MainCamera", in creation order.</summary>
         public static Camera main
@@ -139,11 +116,8 @@ namespace UnityEngine
             2f * Mathf.Atan(Mathf.Tan(verticalFieldOfView * Mathf.Deg2Rad * 0.5f) * aspectRatio) * Mathf.Rad2Deg;
     }
 
-    /// <summary>Draws nothing; keeps its material.</summary>
-    public class Renderer : Component
-    {
-        public Material material { get; set; }
-    }
+    /// <summary>Draws nothing.</summary>
+    public class Renderer : Component { }
 
     /// <summary>No physics; keeps its enabled flag.</summary>
     public class BoxCollider : Component

@@ -7,8 +7,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    /// <summary>Listeners in the order they were added; Invoke calls each once (a snapshot, so listeners may add or remove others).
-    /// Thread-safe. Object.Instantiate gives each copy its own list, with listeners on objects inside the copy re-pointed.</summary>
+    /// <summary>Listeners in the order added; Invoke calls a snapshot of them. Thread-safe.</summary>
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -53,7 +52,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
 
         public void Invoke(T0 arg0)
         {

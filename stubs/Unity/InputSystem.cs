@@ -9,11 +9,7 @@ using UnityEngine.InputSystem.LowLevel;
 
 namespace UnityEngine.InputSystem
 {
-    /// <summary>
-    /// An action with the value of its control. The host drives it with Press, Release and SetValue;
-    /// while enabled it raises started and performed when the value leaves its default, performed
-    /// again when a non-default value changes, and canceled when the value goes back to its default.
-    /// </summary>
+    /// <summary>An action with the value of its control, which the host drives with Press, Release and SetValue.</summary>
     public sealed class InputAction
     {
         private const float PressPoint = 0.5f;
@@ -50,7 +46,7 @@ namespace UnityEngine.InputSystem
         public void Disable()
         {
             if (!enabled) return;
-            if (Magnitude(_value) > 0f) canceled?.Invoke(new CallbackContext(this, null));
+            if (Magnitude(_value) > 0f) canceled?.Invoke(new CallbackContext());
             enabled = false;
         }
 
@@ -70,7 +66,7 @@ namespace UnityEngine.InputSystem
 
         private void Actuate(object old, object value)
         {
-            var context = new CallbackContext(this, value);
+            var context = new CallbackContext();
             if (Magnitude(value) > 0f)
             {
                 if (Magnitude(old) == 0f) started?.Invoke(context);
@@ -107,25 +103,10 @@ namespace UnityEngine.InputSystem
             _ => 1f
         };
 
-        public readonly struct CallbackContext
-        {
-            private readonly object _value;
-
-            internal CallbackContext(InputAction action, object value)
-            {
-                this.action = action;
-                _value = value;
-            }
-
-            public InputAction action { get; }
-            public TValue ReadValue<TValue>() where TValue : struct => Convert<TValue>(_value);
-        }
+        public readonly struct CallbackContext { }
     }
 
-    /// <summary>
-    /// The project's actions. Every asset reads the one set of actions the stand-in keeps, so an
-    /// action found through any asset or with InputAction.Find is the same object.
-    /// </summary>
+    /// <summary>The project's actions: every asset reads the one set the stand-in keeps.</summary>
     public class InputActionAsset : ScriptableObject
     {
         private static readonly Dictionary<string, InputAction> s_Actions = new Dictionary<string, InputAction>(StringComparer.OrdinalIgnoreCase);
@@ -169,27 +150,18 @@ namespace UnityEngine.InputSystem
         public static implicit operator InputAction(InputActionReference reference) => reference?.action;
     }
 
-    /// <summary>An action held directly, or through a reference.</summary>
+    /// <summary>An action held directly.</summary>
     [Serializable]
     public struct InputActionProperty
     {
         [SerializeField] private InputAction m_Action;
-        [SerializeField] private InputActionReference m_Reference;
 
         public InputActionProperty(InputAction action)
         {
             m_Action = action;
-            m_Reference = null;
         }
 
-        public InputActionProperty(InputActionReference reference)
-        {
-            m_Action = null;
-            m_Reference = reference;
-        }
-
-        public InputAction action => m_Reference != null ? m_Reference.action : m_Action;
-        public InputActionReference reference => m_Reference;
+        public InputAction action => m_Action;
     }
 
     /// <summary>A value, or a part of one, of an input device. Child controls are made when first asked for.</summary>
@@ -332,9 +304,6 @@ namespace UnityEngine.InputSystem.LowLevel
     public struct InputDeviceCommand
     {
         public const long GenericFailure = -1;
-
-        public int type;
-        public int sizeInBytes;
     }
 
     /// <summary>The mouse state: position and delta in pixels, buttons as bits (left = 0).</summary>

@@ -1,9 +1,5 @@
-// Stands in for the engine's player loop: waking the scene, the frame (Start, FixedUpdate, Update, coroutines),
-// application messages and destruction. The host drives it:
-//   build GameObjects (prefabs marked with MarkAsPrefab) -> Player.Load() -> Player.Frame() ... -> Player.Quit();
-//   Player.Focus/Pause for those messages; Player.Reset() before building another scene in the same process.
-// Messages are found by name up the class chain, private ones included; an exception in one is logged
-// (Debug.LogException) and the loop goes on. Also Time and the message sender (Messages).
+// Stands in for the engine's player loop, messages (by name, private ones included) and Time. The host drives it:
+// build GameObjects -> Player.Load() -> Player.Frame() ... -> Player.Quit(); Player.Reset() before another scene.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -26,17 +22,13 @@ namespace UnityEngine
         private static int s_FrameDepth;
         internal static Thread s_MainThread;
 
-        /// <summary>True once Load has run (until Reset): new components and instances wake at once.</summary>
-        public static bool IsLoaded => s_Loaded;
-
         /// <summary>Live root objects of the scene (no prefab assets), in creation order.</summary>
         public static GameObject[] SceneRoots
         {
             get { lock (s_Lock) return s_GameObjects.Where(g => !g.m_Destroyed && g.transform.m_Parent == null && !g.m_IsPrefabAsset).ToArray(); }
         }
 
-        /// <summary>Marks a hierarchy as a prefab asset (as the engine keeps prefabs out of the scene): it never wakes and is
-        /// not found; its instances (Object.Instantiate) are ordinary scene objects.</summary>
+        /// <summary>Marks a hierarchy as a prefab asset: it never wakes and is not found; its instances are ordinary.</summary>
         public static GameObject MarkAsPrefab(GameObject root)
         {
             root.m_IsPrefabAsset = true;
@@ -190,8 +182,7 @@ namespace UnityEngine
             Coroutines.DrainPending();
         }
 
-        /// <summary>One frame: Start for new behaviours, FixedUpdate, Update, coroutines (those waiting for the next frame, then
-        /// those waiting for its end), then the objects destroyed during the frame go.</summary>
+        /// <summary>One frame: Start, FixedUpdate, Update, coroutines, then the objects destroyed during the frame go.</summary>
         public static void Frame()
         {
             s_MainThread = Thread.CurrentThread;

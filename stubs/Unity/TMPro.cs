@@ -16,7 +16,7 @@ namespace TMPro
         [SerializeField] protected FontStyles m_fontStyle = FontStyles.Normal;
 
         public string text { get => m_text; set => m_text = value ?? string.Empty; }
-        public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
+        public FontStyles fontStyle { set => m_fontStyle = value; }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
@@ -31,7 +31,6 @@ namespace TMPro
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
-        private int m_CaretPosition;
 
         public string text
         {
@@ -39,21 +38,18 @@ namespace TMPro
             set
             {
                 m_Text = value ?? string.Empty;
-                m_CaretPosition = Math.Min(m_CaretPosition, m_Text.Length);
             }
         }
 
         /// <summary>Raised with the text when editing ends (the host's "type" command, the keyboard's Enter).</summary>
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
+        public SubmitEvent onEndEdit { get => m_OnEndEdit; }
 
         /// <summary>Raised with the text when the event system selects the field.</summary>
-        public SelectionEvent onSelect { get => m_OnSelect; set => m_OnSelect = value; }
+        public SelectionEvent onSelect { get => m_OnSelect; }
 
         internal void OnSelect() => m_OnSelect.Invoke(m_Text);
 
-        public int caretPosition => m_CaretPosition;
-
-        /// <summary>Puts the caret after the text (the field has one line).</summary>
-        public void MoveToEndOfLine(bool shift, bool ctrl) => m_CaretPosition = m_Text.Length;
+        /// <summary>No caret is kept.</summary>
+        public void MoveToEndOfLine(bool shift, bool ctrl) { }
     }
 }

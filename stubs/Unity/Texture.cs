@@ -15,15 +15,11 @@ namespace UnityEngine
         public abstract int height { get; }
     }
 
-    /// <summary>
-    /// A texture whose pixels live in CPU memory: a pinned byte array (RawData) that GetRawTextureData hands out
-    /// as a NativeArray over the same memory. External textures keep the native pointer they were given.
-    /// </summary>
+    /// <summary>Pixels in a pinned byte array (RawData) that GetRawTextureData hands out as a NativeArray.</summary>
     public sealed class Texture2D : Texture
     {
         private readonly byte[] m_Data;
         private readonly int m_Width, m_Height;
-        private IntPtr m_External;
 
         /// <summary>Allocates width*height pixels of the format (4 bytes for RGBA32, 8 for RGBA64, 2 for YUY2), zeroed.</summary>
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
@@ -31,29 +27,22 @@ namespace UnityEngine
             if (width <= 0 || height <= 0) throw new ArgumentException($"Texture2D: width and height must be positive ({width}x{height})");
             m_Width = width;
             m_Height = height;
-            format = textureFormat;
             int bytesPerPixel = textureFormat switch { TextureFormat.RGBA64 => 8, TextureFormat.YUY2 => 2, _ => 4 };
             m_Data = GC.AllocateArray<byte>(width * height * bytesPerPixel, pinned: true);
         }
 
-        private Texture2D(int width, int height, TextureFormat format, IntPtr nativeTex)
+        private Texture2D(int width, int height)
         {
             m_Width = width;
             m_Height = height;
-            this.format = format;
             m_Data = Array.Empty<byte>();
-            m_External = nativeTex;
         }
 
         public override int width => m_Width;
         public override int height => m_Height;
-        public TextureFormat format { get; }
 
         /// <summary>For the host: the pixels, rows from the bottom (empty for an external texture); the memory GetRawTextureData exposes.</summary>
         public byte[] RawData => m_Data;
-
-        /// <summary>For the host: the native pointer of an external texture (the last one given).</summary>
-        public IntPtr ExternalPointer => m_External;
 
         /// <summary>For the host: how many times Apply was called.</summary>
         public int ApplyCount { get; private set; }
@@ -70,9 +59,9 @@ namespace UnityEngine
         public void Apply() => ApplyCount++;
 
         public static Texture2D CreateExternalTexture(int width, int height, TextureFormat format, bool mipChain, bool linear, IntPtr nativeTex) =>
-            new Texture2D(width, height, format, nativeTex);
+            new Texture2D(width, height);
 
-        public void UpdateExternalTexture(IntPtr nativeTex) => m_External = nativeTex;
+        public void UpdateExternalTexture(IntPtr nativeTex) { }
     }
 
     public sealed class Sprite : Object

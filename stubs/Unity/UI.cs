@@ -37,7 +37,7 @@ namespace UnityEngine.UI
         [SerializeField] private Vector2 m_NormalizedPosition = new Vector2(0f, 1f);
 
         /// <summary>Raised with the scroll position, from (0, 0) bottom left to (1, 1) top right, when it changes.</summary>
-        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; }
 
         public float verticalNormalizedPosition
         {
@@ -51,10 +51,7 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>
-    /// Each frame makes its rect as tall as its content: its active children stacked, as a vertical
-    /// layout group on the same object lays them out.
-    /// </summary>
+    /// <summary>Each frame makes its rect as tall as its active children stacked.</summary>
     public class ContentSizeFitter : MonoBehaviour
     {
         private void Update()

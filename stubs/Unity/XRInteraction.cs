@@ -24,16 +24,9 @@ namespace UnityEngine.XR.Interaction.Toolkit.Inputs
 {
     public static class InputActionPropertyExtensions
     {
-        /// <summary>Enables the action when it is held directly; an action of a reference is left as it is.</summary>
-        public static void EnableDirectAction(this InputActionProperty property)
-        {
-            if (property.reference == null) property.action?.Enable();
-        }
+        public static void EnableDirectAction(this InputActionProperty property) => property.action?.Enable();
 
-        public static void DisableDirectAction(this InputActionProperty property)
-        {
-            if (property.reference == null) property.action?.Disable();
-        }
+        public static void DisableDirectAction(this InputActionProperty property) => property.action?.Disable();
     }
 }
 
@@ -47,19 +40,10 @@ namespace UnityEngine.XR.Interaction.Toolkit.Inputs.Simulation
         SecondaryButton,
         SecondaryTouch,
         GripButton,
-        TriggerButton,
-        MenuButton,
-        Primary2DAxisClick,
-        Primary2DAxisTouch,
-        Secondary2DAxisClick,
-        Secondary2DAxisTouch,
-        UserPresence
+        TriggerButton
     }
 
-    /// <summary>
-    /// A simulated controller. Add it with InputSystem.AddDevice and drive it with InputState.Change:
-    /// the state's fields set the controls of the same name and its buttons bits the button controls.
-    /// </summary>
+    /// <summary>A simulated controller: the state's buttons bits also set the button controls.</summary>
     public class XRSimulatedController : InputDevice
     {
         public Vector3Control devicePosition { get; private set; }

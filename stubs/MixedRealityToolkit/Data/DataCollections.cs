@@ -12,7 +12,6 @@ namespace MixedReality.Toolkit.Data
         void StartPlacement();
         void EndPlacement();
         void PlaceItem(object requestRef, int itemIndex, string itemKeyPath, GameObject itemGO);
-        void NotifyCollectionDataChanged(DataChangeType dataChangeType, string localKeypath, object value);
     }
 
     /// <summary>Item instances kept for reuse.</summary>
@@ -36,10 +35,7 @@ namespace MixedReality.Toolkit.Data
         }
     }
 
-    /// <summary>
-    /// Listens to the collection at <see cref="collectionKeyPath"/> and makes, on its placer's request, an
-    /// instance of <see cref="itemPrefab"/> per item, named by its index, whose consumers read that item.
-    /// </summary>
+    /// <summary>Makes, on its placer's request, an instance of <see cref="itemPrefab"/> per collection item.</summary>
     public class DataConsumerCollection : DataConsumerGOBase
     {
         [SerializeField]
@@ -120,10 +116,7 @@ namespace MixedReality.Toolkit.Data
             return transform;
         }
 
-        /// <summary>
-        /// A pooled instance, else a new one under the parent, named by the index; a new one's
-        /// consumers read the item at that index.
-        /// </summary>
+        /// <summary>A pooled instance, else a new one under the parent, named by the index.</summary>
         protected GameObject GetPrefabInstance(int itemIndex, Transform parent, bool isVisible, out bool isNew)
         {
             var itemGO = _dataObjectPool.GetObjectFromPool() as GameObject;
@@ -184,10 +177,7 @@ namespace MixedReality.Toolkit.Data
         internal bool CanPlaceItems => IsAttached && _collectionDataSource != null;
     }
 
-    /// <summary>
-    /// Asks its collection for the first page of items when it wakes and after each change of the collection,
-    /// and keeps the items it was given until they are replaced or purged.
-    /// </summary>
+    /// <summary>Asks its collection for the first page of items when it wakes and after each change.</summary>
     public abstract class DataCollectionItemPlacerGOBase : MonoBehaviour, IDataCollectionItemPlacer
     {
         private readonly record struct PlacedItem(object RequestRef, string KeyPath, GameObject ItemGO);

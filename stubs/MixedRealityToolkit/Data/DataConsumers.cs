@@ -10,14 +10,7 @@ using UnityEngine;
 
 namespace MixedReality.Toolkit.Data
 {
-    /// <summary>
-    /// Binds components to data sources. It attaches when enabled, or at Start when its sources were not
-    /// registered yet: it finds its sources (of <see cref="DataSourceTypes"/>, in its parents first, then in
-    /// <see cref="DataSourceProviderSingleton"/>), runs <see cref="AttachDataConsumer"/> and
-    /// <see cref="AddVariableKeyPathsForComponent"/> for each component of <see cref="GetComponentTypes"/>,
-    /// then gets <see cref="ProcessDataChanged"/> for every listened key path: once with
-    /// <see cref="DataChangeType.InitialData"/> where a value exists, then on each change.
-    /// </summary>
+    /// <summary>Binds components to data sources; attaches when enabled, or at Start when its sources were not registered yet.</summary>
     public abstract class DataConsumerGOBase : MonoBehaviour, IDataConsumer
     {
         private readonly record struct Listener(IDataSource Source, string ResolvedKeyPath, string LocalKeyPath);
@@ -55,7 +48,6 @@ namespace MixedReality.Toolkit.Data
         public bool IsAttached => _isAttached;
         public string[] DataSourceTypes => dataSourceTypes != null && dataSourceTypes.Length > 0 ? dataSourceTypes : _dataSources.Keys.ToArray();
         public Dictionary<string, IDataSource> DataSources => _dataSources;
-        public string KeyPathPrefix => keyPathPrefix;
         protected string ResolvedKeyPathPrefix { get; set; }
 
         /// <summary>The controller set here, else the serialized one, else that of a source.</summary>

@@ -41,7 +41,7 @@ namespace MixedReality.Toolkit.Data
     public interface IDataSource
     {
         string DataSourceType { get; set; }
-        IDataController DataController { get; set; }
+        IDataController DataController { get; }
         object GetValue(string resolvedKeyPath);
         void SetValue(string resolvedKeyPath, object newValue, bool isAtomicChange = false);
         string ResolveKeyPath(string resolvedKeyPathPrefix, string localKeyPath);
@@ -61,11 +61,7 @@ namespace MixedReality.Toolkit.Data
         IDataSource GetDataSource(string dataSourceType);
     }
 
-    /// <summary>
-    /// A key-path store. Values are kept under their key paths; a path that reaches below a stored value
-    /// ("a[2].Field") is read from, and written into, that value's items, fields and properties.
-    /// Listeners of a key path hear of every change to it; inside a change set they hear at its end.
-    /// </summary>
+    /// <summary>A key-path store; a path below a stored value ("a[2].Field") reaches into its items, fields and properties.</summary>
     public class DataSourceObjects : IDataSource
     {
         private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -352,11 +348,7 @@ namespace MixedReality.Toolkit.Data
         }
     }
 
-    /// <summary>
-    /// A behaviour owning a data source of type <see cref="dataSourceType"/>. When it wakes it allocates the
-    /// source, registers in <see cref="DataSourceProviderSingleton"/> and initializes it; every data call is
-    /// handed on to the source, which names this behaviour in its notices.
-    /// </summary>
+    /// <summary>A behaviour owning a data source, registered in <see cref="DataSourceProviderSingleton"/> when it wakes.</summary>
     public class DataSourceGOBase : MonoBehaviour, IDataSource
     {
         [SerializeField]
