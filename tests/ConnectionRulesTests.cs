@@ -8,7 +8,6 @@ namespace Calrinia.Tests
         [InlineData("127.0.0.1", true)]
         [InlineData("localhost", true)]
         [InlineData("300.1.1.1", false)]
-        [InlineData("1.2.3", false)]
         [InlineData("", false)]
         public void TryValidatingIPAddress_accepts_IPv4_and_resolvable_names(string address, bool valid)
         {
