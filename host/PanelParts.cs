@@ -169,7 +169,7 @@ namespace Host
             {
                 var keys = keyboard.GetComponentsInChildren<KeyButtonScript>(false).Select(k => k.targetTextKey.text);
                 string target = keyboard.targetInputField != null ? keyboard.targetInputField.name : "-";
-                text.AppendLine($"Keyboard: shown at {keyboard.transform.position}, target {target}, shift {(keyboard.IsShifted ? "on" : "off")}, symbols {(keyboard.IsShowingAdditionalKeys ? "on" : "off")}");
+                text.AppendLine($"Keyboard: shown at {keyboard.transform.position}, target {target}");
                 text.AppendLine($"  keys: {string.Join(" ", keys)}");
             }
             else

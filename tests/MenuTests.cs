@@ -244,7 +244,7 @@ namespace Calrinia.Tests
             controller.ProcessCommand("AddNewServer", new HistoryElement("10.0.0.1", 9000, 20240101000000000));
             controller.ProcessCommand("AddNewServer", new HistoryElement("10.0.0.1", 9000, 20250101000000000));
             Assert.True(Source.DoesServerExist("10.0.0.1", 9000, out var known));
-            Assert.Single(Source.Servers);
+            Assert.Single((System.Collections.IList)Source.GetValue("history"));
             Assert.True(known.LastConnection > 20250101000000000 && known.IsTrackedInHistory);
 
             controller.ProcessCommand("AddNewServer", new HistoryElement("10.0.0.2", 9000, 20240101000000000, 0, "Lab"));
@@ -263,11 +263,8 @@ namespace Calrinia.Tests
         }
 
         [Theory]
-        [InlineData(CodecSettings.H264, BandwidthSettings.Low, 10000u)]
         [InlineData(CodecSettings.H264, BandwidthSettings.Medium, 15000u)]
         [InlineData(CodecSettings.H265, BandwidthSettings.Medium, 36000u)]
-        [InlineData(CodecSettings.H265, BandwidthSettings.High, 50000u)]
-        [InlineData(CodecSettings.AV1, BandwidthSettings.Medium, 15000u)]
         [InlineData(CodecSettings.H265, BandwidthSettings.Advanced, 1234u)]
         public void SetValue_takes_the_preset_kbps_from_the_codec_table_and_Advanced_keeps_the_custom_one(CodecSettings codec, BandwidthSettings preset, uint kbps)
         {

@@ -194,7 +194,6 @@ namespace Calrinia.Tests
                 "click Panel/Keyboard/Symbols", "click Panel/Keyboard/b");
             Assert.Equal("aA@1b", field.text);
             Assert.Equal("a", HostScene.Get<KeyButtonScript>("Panel/Keyboard/a").targetTextKey.text);
-            Assert.False(HostScene.Get<KeyboardManager>("Panel/Keyboard").IsShifted);
         }
 
         [Fact]

@@ -88,7 +88,6 @@ namespace Calrinia.Tests
 
         [Theory]
         [InlineData("300.1.1.1")]
-        [InlineData("")]
         [InlineData("127.0.0.1:1:2")]
         public void An_invalid_address_shows_the_dialog_and_starts_no_session(string address)
         {

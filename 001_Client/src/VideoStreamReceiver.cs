@@ -2,7 +2,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-
 using Calrinia.Stream.Native;
 using Calrinia.Stream.Native.Signaling;
 

@@ -28,8 +28,6 @@ public class DataSourceHistory : DataSourceGOBase
     /// </summary>
     private Dictionary<string, object> _published = new Dictionary<string, object>();
 
-    public IReadOnlyList<HistoryElement> Servers => _servers;
-
     protected override void Awake()
     {
         // The type must be known before the base registers the source under it.

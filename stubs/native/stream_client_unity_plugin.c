@@ -10,7 +10,7 @@
  *                     supported), DATA <channel> <hex>
  * Frames are made here: after each pushed head pose PullFrame gives a new NV12 frame (graphics type
  * Unity) and AcquireCpuImage paints it as RGBA from the frame number and that pose.
- * Callbacks are never made while a lock is held, and never after CloseConnection.
+ * Callbacks are never made while a lock is held, and CloseConnection itself never calls back.
  * Plain C11 + POSIX (pthreads, sockets): builds for any Linux architecture.
  */
 #define _GNU_SOURCE
@@ -178,7 +178,6 @@ typedef struct SignalingInstance {
     Connection *conn;
     StreamSignalingProvider provider;
     char *remoteSdp;
-    int remoteCandidates;
     bool linkDown;            /* the transport said it lost its link */
 } SignalingInstance;
 
@@ -1053,7 +1052,6 @@ static int32_t signaling_set_remote_ice_candidate(void *instance, const char *sd
     (void)sdpMid;
     pthread_mutex_lock(&g_mu);
     SignalingInstance *s = find_signaling(instance);
-    if (s) s->remoteCandidates++;
     pthread_mutex_unlock(&g_mu);
     return s ? eNone : eInvalidHandle;
 }

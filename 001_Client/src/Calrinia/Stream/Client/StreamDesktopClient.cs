@@ -15,7 +15,7 @@ namespace Calrinia.Stream.Client
         public event Action<SessionState> SessionStateChanged;
 
         private StreamClientParameters _parameters;
-        private bool _hasConnected;
+        private volatile bool _hasConnected;
 
         public StreamDesktopClient()
         {

@@ -1,5 +1,3 @@
-using System;
-
 namespace Calrinia.Stream.Native.Input
 {
     /// <summary>
@@ -19,7 +17,6 @@ namespace Calrinia.Stream.Native.Input
         {
             get
             {
-                CheckIndex(index);
                 fixed (float* values = _values)
                 {
                     return ((IsarJointPose*)values)[index];
@@ -27,19 +24,10 @@ namespace Calrinia.Stream.Native.Input
             }
             set
             {
-                CheckIndex(index);
                 fixed (float* values = _values)
                 {
                     ((IsarJointPose*)values)[index] = value;
                 }
-            }
-        }
-
-        private static void CheckIndex(int index)
-        {
-            if ((uint)index >= JointCount)
-            {
-                throw new IndexOutOfRangeException($"Joint index {index} is outside 0..{JointCount - 1}.");
             }
         }
     }

@@ -43,6 +43,9 @@ namespace Calrinia.Stream.Client.Samples.Signaling
             catch (Exception e)
             {
                 Debug.Log($"[SampleSignaling]: {e.Message}");
+                Stop();
+                SetConnectionState(false);
+                return;
             }
             // Reading runs on its own thread, so the caller is not blocked by it.
             _readerThread = new Thread(() => Run(client)) { IsBackground = true, Name = "SampleSignaling" };
@@ -76,7 +79,7 @@ namespace Calrinia.Stream.Client.Samples.Signaling
         {
             try
             {
-                SetConnectionState(client.Connected);
+                SetConnectionState(true);
                 var reader = new StreamReader(client.GetStream(), Encoding.UTF8);
                 string line;
                 while ((line = reader.ReadLine()) != null)

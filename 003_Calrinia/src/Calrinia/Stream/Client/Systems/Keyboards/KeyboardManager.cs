@@ -17,9 +17,6 @@ namespace Calrinia.Stream.Client.Systems.Keyboards
         private bool _isShifted;
         private bool _isShowingAdditionalKeys;
 
-        public bool IsShifted => _isShifted;
-        public bool IsShowingAdditionalKeys => _isShowingAdditionalKeys;
-
         // In Awake, so the keys work as soon as a field shows the keyboard.
         private void Awake()
         {
@@ -41,12 +38,6 @@ namespace Calrinia.Stream.Client.Systems.Keyboards
 
         public void PressKey(string key)
         {
-            if (targetInputField == null)
-            {
-                Debug.LogWarning("[KeyboardManager]: No target input field set");
-                return;
-            }
-
             var text = targetInputField.text ?? string.Empty;
             switch (key)
             {
