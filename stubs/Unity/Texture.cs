@@ -44,9 +44,6 @@ namespace UnityEngine
         /// <summary>For the host: the pixels, rows from the bottom (empty for an external texture); the memory GetRawTextureData exposes.</summary>
         public byte[] RawData => m_Data;
 
-        /// <summary>For the host: how many times Apply was called.</summary>
-        public int ApplyCount { get; private set; }
-
         /// <summary>A NativeArray over the texture's own pinned memory (not a copy): what is written there is the texture.</summary>
         public unsafe NativeArray<T> GetRawTextureData<T>() where T : unmanaged
         {
@@ -55,8 +52,8 @@ namespace UnityEngine
             return new NativeArray<T>(ptr, m_Data.Length / sizeof(T));
         }
 
-        /// <summary>Would upload the pixels to the GPU; counted.</summary>
-        public void Apply() => ApplyCount++;
+        /// <summary>Would upload the pixels to the GPU; the CPU bytes are the picture here.</summary>
+        public void Apply() { }
 
         public static Texture2D CreateExternalTexture(int width, int height, TextureFormat format, bool mipChain, bool linear, IntPtr nativeTex) =>
             new Texture2D(width, height);
