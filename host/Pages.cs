@@ -14,7 +14,7 @@ namespace Host
     /// </summary>
     public static partial class Scene
     {
-        private static GameObject HistoryPage(DataSourceHistory history, DataControllerHistory controller)
+        private static GameObject HistoryPage()
         {
             var page = Prefab("History");
             var scroll = Add<ScrollRect>(Go("Scroll", page));
@@ -31,7 +31,7 @@ namespace Host
             return page;
         }
 
-        private static GameObject BookmarksPage(DataSourceHistory history, DataControllerHistory controller)
+        private static GameObject BookmarksPage()
         {
             var page = Prefab("Bookmarks");
             var scroll = Add<ScrollRect>(Go("Scroll", page));
@@ -99,7 +99,7 @@ namespace Host
             Set(placer, "dataConsumerCollection", collection);
         }
 
-        private static GameObject SettingsPage(DataSourceSettings settings, DataControllerSettings controller, PanelViewModeManager viewMode)
+        private static GameObject SettingsPage(PanelViewModeManager viewMode)
         {
             var page = Prefab("Settings");
             var dispatcher = Add<DataConsumerSettingsCommandDispatcher>(page, Types("settings"), ("dataReferenceKeyPath", "settings"));
