@@ -43,6 +43,15 @@ namespace Calrinia.Tests
             return condition();
         }
 
+        /// <summary>
+        /// A pose line's timestamp is the current time in nanoseconds since the Unix epoch.
+        /// </summary>
+        private static bool PoseTimeIsNow(string line)
+        {
+            long t = long.Parse(line.Split(' ')[1].Substring(2));
+            return Math.Abs(t / 1_000_000_000 - DateTimeOffset.UtcNow.ToUnixTimeSeconds()) < 60;
+        }
+
         private static (string size, double red) Texture()
         {
             var texture = (Texture2D)HostScene.Get<RawImage>("Panel/Stream/Image").texture;
@@ -70,6 +79,7 @@ namespace Calrinia.Tests
             Host.Program.Frames(5);
             Assert.True(Math.Abs(Texture().red - before.red) > 10);
             Assert.True(server.WaitFor(l => l.StartsWith("HELLO")) && server.WaitFor(l => l.StartsWith("SDP")) && server.WaitFor(l => l.StartsWith("POSE") && l.Contains("pos=")));
+            Assert.True(PoseTimeIsNow(server.Received.First(l => l.StartsWith("POSE"))));
 
             Player.Quit();
             Assert.Contains($"127.0.0.1:{server.Port}", File.ReadAllText(Path.Combine(data, "data.stream")));
@@ -152,6 +162,19 @@ namespace Calrinia.Tests
         }
 
         [Fact]
+        public void Destroying_the_client_manager_closes_its_connection()
+        {
+            var log = new StringWriter();
+            using var server = new Server(0, log: log);
+            HostScene.Start();
+            Connect($"127.0.0.1:{server.Port}");
+            Assert.True(Streaming());
+
+            UnityEngine.Object.Destroy(Client);
+            Assert.True(FramesUntil(() => log.ToString().Contains("closed"), 60));
+        }
+
+        [Fact]
         public void A_2023_server_gets_the_deprecated_pose()
         {
             using var server = new Server(0, "2023.1.0");
@@ -160,6 +183,7 @@ namespace Calrinia.Tests
 
             Assert.True(Streaming());
             Assert.True(server.WaitFor(l => l.StartsWith("POSE") && l.Contains("view=")));
+            Assert.True(PoseTimeIsNow(server.Received.First(l => l.StartsWith("POSE"))));
             Assert.DoesNotContain(server.Received, l => l.StartsWith("POSE") && l.Contains("pos="));
         }
 
@@ -181,11 +205,32 @@ namespace Calrinia.Tests
             Assert.Equal(1, ended);
             Assert.Equal(SessionState.Created, session.State);
 
-            // An empty address fails the native creation: the session stops and is ready again.
+            // An empty address fails the native creation: the session stops and is ready again,
+            // and listeners get each state it went through.
+            var states = new System.Collections.Generic.List<SessionState>();
+            session.StateChanged += states.Add;
             session.InitiateConnection("", 9999, 1);
             session.Tick();
             Assert.Equal(2, ended);
             Assert.Equal(SessionState.Created, session.State);
+            Assert.Equal(new[] { SessionState.Initializing, SessionState.Initialized, SessionState.Stopping, SessionState.Stopped, SessionState.Disposed, SessionState.Created }, states);
+        }
+
+        [Fact]
+        public void An_odd_resolution_gets_a_texture_of_the_even_size_the_stream_sends()
+        {
+            using var server = new Server(0);
+            HostScene.Start();
+            var session = new StreamSessionManager();
+            session._dataManager.Width = 1279;
+            session.SetSessionSettings("test", CodecType.H264, 0, new IceServerSettings[0], 15000, false, new PortRangeStruct());
+            session.InitiateConnection("127.0.0.1", (uint)server.Port, 5);
+
+            Texture2D texture = null;
+            Assert.True(FramesUntil(() => (texture = session.Tick().receivedTexture) != null));
+            Assert.Equal(1280, texture.width);
+            session.EndCurrentSession();
+            session.Tick();
         }
     }
 }

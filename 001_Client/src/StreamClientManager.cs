@@ -66,6 +66,7 @@ public class StreamClientManager : MonoBehaviour
 
     void Awake()
     {
+        _resourcesPath = Application.streamingAssetsPath;
         _openXRManager = new StreamOpenXRManager();
 
         // Without an input simulator the client is never created, so _client stays null.
@@ -119,7 +120,8 @@ public class StreamClientManager : MonoBehaviour
     {
         // While connected the image is flipped vertically (Y = -1), because the received frames
         // arrive upside down relative to the RawImage. Passing false restores the normal scale of
-        // 1 when the stream ends.
+        // 1 when the stream ends. Without a render target there is nothing to flip.
+        if (_target == null) return;
         _target.gameObject.transform.localScale = new Vector3(1, connected ? -1 : 1, 1);
     }
     
@@ -175,7 +177,7 @@ public class StreamClientManager : MonoBehaviour
         // The returned texture replaces the image content every fixed step once the session is
         // connected.
         var frameData = (_client as StreamDesktopClient).Update();
-        RenderTarget.texture = frameData;
+        if (_target != null) RenderTarget.texture = frameData;
     }
 
     public void Disconnect()
@@ -190,6 +192,19 @@ public class StreamClientManager : MonoBehaviour
     {
         if (_client != null)
         {
+            (_client as StreamDesktopClient).Stop();
+        }
+    }
+
+    private void OnDestroy()
+    {
+        // A destroyed manager ticks the client no more: end its session and let go of its events.
+        if (_client != null)
+        {
+            _client.ConnectionTerminated -= _client_OnConnectionTerminated;
+            (_client as StreamDesktopClient).SessionStateChanged -= StreamClientManager_SessionStateChanged;
+            (_client as StreamDesktopClient).StreamClient.Connected -= StreamClient_Connected;
+            _dataMediator.StopReceivingEvents();
             (_client as StreamDesktopClient).Stop();
         }
     }
@@ -222,7 +237,7 @@ public class StreamClientManager : MonoBehaviour
     [SerializeField]
     private Material _streamRenderMaterial;
 
-    private string _resourcesPath = Application.streamingAssetsPath;
+    private string _resourcesPath;
 
     private bool _hasConnectionStarted;
     

@@ -34,7 +34,7 @@ namespace Calrinia.Stream.Client
 
         bool _hasConnectionStarted = false;
 
-        private string _resourcesPath = Application.streamingAssetsPath;
+        private string _resourcesPath;
 
         #region interface
 
@@ -89,6 +89,7 @@ namespace Calrinia.Stream.Client
 
         void Awake()
         {
+            _resourcesPath = Application.streamingAssetsPath;
             if (_inputSimulator == null)
                 return;
 
@@ -138,7 +139,9 @@ namespace Calrinia.Stream.Client
         private void SetTextureScale(bool connected)
         {
             // A y scale of -1 mirrors the image vertically while connected; 1 restores it after
-            // termination.
+            // termination. Without a render target there is nothing to flip.
+            if (_target == null)
+                return;
             _target.gameObject.transform.localScale = new Vector3(1.0f, connected ? -1.0f : 1.0f, 1.0f);
         }
 
@@ -161,7 +164,8 @@ namespace Calrinia.Stream.Client
         {
             _client?.SetInitializationData(parameters);
 
-            _dataMediator.CurrentSimulatedControllerType = parameters.ControllerType;
+            if (_dataMediator != null)
+                _dataMediator.CurrentSimulatedControllerType = parameters.ControllerType;
         }
 
         public void StartConnection(string ipAddress, uint port, uint timeout)
@@ -177,6 +181,8 @@ namespace Calrinia.Stream.Client
         {
             // No frames are pulled and no mouse state is sent until the session has at least
             // reached Session_Creating.
+            if (_client == null)
+                return;
             if ((_client as StreamDesktopClient)?.StreamClient?.State < SessionState.Session_Creating)
                 return;
 
@@ -186,7 +192,8 @@ namespace Calrinia.Stream.Client
 
             // Each fixed step replaces the shown texture with whatever Update returned for that
             // step.
-            RenderTarget.texture = currentFrame;
+            if (_target != null)
+                RenderTarget.texture = currentFrame;
         }
 
         public void Disconnect()
@@ -201,6 +208,19 @@ namespace Calrinia.Stream.Client
         {
             if (_client != null)
             {
+                (_client as StreamDesktopClient).Stop();
+            }
+        }
+
+        void OnDestroy()
+        {
+            // A destroyed manager ticks the client no more: end its session and let go of its events.
+            if (_client != null)
+            {
+                _client.ConnectionTerminated -= _client_OnConnectionTerminated;
+                (_client as StreamDesktopClient).SessionStateChanged -= StreamClientManager_SessionStateChanged;
+                (_client as StreamDesktopClient).StreamClient.Connected -= StreamClient_Connected;
+                _dataMediator.StopReceivingEvents();
                 (_client as StreamDesktopClient).Stop();
             }
         }

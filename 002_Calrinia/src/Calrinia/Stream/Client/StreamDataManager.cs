@@ -189,8 +189,9 @@ namespace Calrinia.Stream.Client
             _currentPose.poseLeft = pose;
             _currentPose.poseRight = pose;
             // DateTime ticks are 100 ns each, so multiplying by 100 gives nanoseconds. For
-            // example, 5 ticks become 500 ns.
-            _currentPose.poseTimestamp = DateTime.Now.Ticks * 100;
+            // example, 5 ticks become 500 ns. They are counted from the Unix epoch, so the
+            // nanoseconds fit in 64 bits.
+            _currentPose.poseTimestamp = (DateTime.UtcNow - DateTime.UnixEpoch).Ticks * 100;
             // The timestamp of the last pulled frame goes with the pose, so the host can match
             // this pose to the frame it belongs to.
             _currentPose.frameTimestamp = _lastFrameTimestamp;
@@ -198,7 +199,7 @@ namespace Calrinia.Stream.Client
 
         private void FillOldHeadPoseData(Camera camera)
         {
-            _currentPoseDeprecated.timestamp = DateTime.Now.Ticks * 100;
+            _currentPoseDeprecated.timestamp = (DateTime.UtcNow - DateTime.UnixEpoch).Ticks * 100;
 
             var viewLeftMatrix = Matrix4x4.TRS(camera.transform.position.ToRightHanded(), camera.transform.rotation.ToRightHanded(), Vector3.one);
             // The camera transform is inverted to give the view matrix, which maps world space
@@ -250,10 +251,10 @@ namespace Calrinia.Stream.Client
                     //Create Texture2D
                     if (_outputTexture2D == null)
                     {
-                        // The texture is created once at Width × Height. Later frames only swap
-                        // the native pointer, so changing Width or Height afterwards does not
-                        // resize it.
-                        _outputTexture2D = Texture2D.CreateExternalTexture((int)Width, (int)Height, format, false, false, isarFrame.graphics.d3d11.frame);
+                        // The texture is created once at the even Width × Height the stream is
+                        // configured with (see RenderConfig). Later frames only swap the native
+                        // pointer, so changing Width or Height afterwards does not resize it.
+                        _outputTexture2D = Texture2D.CreateExternalTexture((int)(Width + Width % 2), (int)(Height + Height % 2), format, false, false, isarFrame.graphics.d3d11.frame);
                     }
                     else
                     {
@@ -264,7 +265,7 @@ namespace Calrinia.Stream.Client
                 {
                     if (_outputTexture2D == null)
                     {
-                        _outputTexture2D = new Texture2D((int)Width, (int)Height, TextureFormat.RGBA32, false);
+                        _outputTexture2D = new Texture2D((int)(Width + Width % 2), (int)(Height + Height % 2), TextureFormat.RGBA32, false);
                     }
 
 
@@ -362,6 +363,8 @@ namespace Calrinia.Stream.Client
         /// </summary>
         internal void Cleanup()
         {
+            if (_outputTexture2D != null)
+                UnityEngine.Object.Destroy(_outputTexture2D);
             _outputTexture2D = null;
         }
     }

@@ -4,6 +4,7 @@ using Calrinia.Stream.Native;
 using Calrinia.Stream.Native.Input;
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Timers;
 using UnityEngine;
@@ -127,6 +128,8 @@ namespace Calrinia.Stream.Client
         /// </summary>
         private SessionState _state = SessionState.Disposed;
 
+        // The main thread's Tick, the connection timer and native callbacks take turns.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void TryTransitionToState(SessionState desiredState)
         {
             if (ValidTransition(desiredState))
@@ -141,8 +144,9 @@ namespace Calrinia.Stream.Client
             }
 
             // Entering a state runs its side effects, and several of them recurse into
-            // TryTransitionToState. StateChanged is therefore raised for inner states before outer
-            // ones.
+            // TryTransitionToState. StateChanged is therefore raised before them, so listeners get
+            // each state in the order it is entered.
+            StateChanged?.Invoke(_state);
             switch (_state)
             {
                 case SessionState.Created:
@@ -152,7 +156,9 @@ namespace Calrinia.Stream.Client
                     break;
                 case SessionState.Initialized:
                     CreateSession();
-                    InitializeDataChannelsAndCustomSignaling();
+                    // A failed creation has already stopped the session and made it ready again.
+                    if (_state == SessionState.Initialized)
+                        InitializeDataChannelsAndCustomSignaling();
                     break;
                 case SessionState.SettingUpConnection:
                     WasConnectionSuccesfull = false;
@@ -183,7 +189,6 @@ namespace Calrinia.Stream.Client
                     break;
 
             }
-            StateChanged?.Invoke(_state);
         }
 
         internal List<DataChannel.DataChannel> DataChannels { get; private set; }
@@ -232,8 +237,12 @@ namespace Calrinia.Stream.Client
         /// This runs on a thread-pool thread, not on Unity's main thread, so the transition to
         /// Stopping happens off the main thread.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void _connectionTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // A timer that fired while CheckTimeout stopped it finds the session no longer connecting.
+            if (_state != SessionState.Connecting)
+                return;
             _connectionTimer.Elapsed -= _connectionTimer_Elapsed;
             _connectionTimer.Stop();
             _connectionTimer.Dispose();
@@ -265,6 +274,9 @@ namespace Calrinia.Stream.Client
             {
                 _clientApi = new();
                 _isarHandle = new();
+                // A session that comes back here without Deinitialize still holds its handle.
+                if (thisHandle.IsAllocated)
+                    thisHandle.Free();
                 thisHandle = GCHandle.Alloc(this);
                 // The pointer stays valid only while thisHandle is allocated.
                 thisPtr = GCHandle.ToIntPtr(thisHandle); //keeps this instance alive while the native side holds the pointer
@@ -446,7 +458,7 @@ namespace Calrinia.Stream.Client
         private static void Native_OnConnectionStateChanged(IsarConnectionState newState, IntPtr userData)
         {
             // This can run on a native thread. The state change is made directly on the instance,
-            // without marshalling back to the main thread.
+            // without marshalling back to the main thread; it waits for a running Tick to end.
             var handle = GCHandle.FromIntPtr(userData);
             var target = handle.Target as StreamSessionManager;
 
@@ -479,6 +491,7 @@ namespace Calrinia.Stream.Client
         /// <summary>
         /// Should be called every frame. This is the main function that pulls frames and sends data towards the native client and plugin.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public StreamTickResult Tick()
         {
             var result = new StreamTickResult();

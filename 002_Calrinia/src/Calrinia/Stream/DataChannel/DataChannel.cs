@@ -18,6 +18,8 @@ namespace Calrinia.Stream.DataChannel
         GCHandle _thisHandle;
         IntPtr _thisPtr;
         Native.IsarDataChannelApi _dataChannelApi;
+        // Holds the callback delegates for as long as the native channel may call them.
+        Native.IsarDataChannelProvider _provider;
 
         /// <summary>
         /// Returns the support status of the data channel. Data channels are only supported if both ISAR backend and client implemented the data channel and of it fit the streaming setup (e.g. peer connection or WebSockets).
@@ -153,7 +155,7 @@ namespace Calrinia.Stream.DataChannel
                 _thisHandle = GCHandle.Alloc(this);
                 _thisPtr = GCHandle.ToIntPtr(_thisHandle);
 
-                Native.IsarDataChannelProvider provider = new Native.IsarDataChannelProvider
+                _provider = new Native.IsarDataChannelProvider
                 {
                     userData = _thisPtr,
                     IsRemoteSupported = Native_IsRemoteSupported,
@@ -162,7 +164,7 @@ namespace Calrinia.Stream.DataChannel
                     OnDataReceived = Native_OnDataReceived,
                 };
 
-                return _dataChannelApi.Create(connectionHandle, description, provider, ref _nativeDataChannel);
+                return _dataChannelApi.Create(connectionHandle, description, _provider, ref _nativeDataChannel);
             }
         }
 

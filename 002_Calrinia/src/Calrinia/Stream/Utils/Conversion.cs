@@ -24,11 +24,12 @@ namespace Calrinia.Stream.Utils
 
         public static Matrix4x4 ToRightHanded(this Matrix4x4 m)
         {
+            // The constructor takes columns; the third row is negated, as in FlipHandedness.
             return new Matrix4x4(
-                new Vector4(m.m00, m.m01, m.m02, m.m03),
-                new Vector4(m.m10, m.m11, m.m12, m.m13),
-                new Vector4(-m.m20, -m.m21, -m.m22, -m.m23),
-                new Vector4(m.m30, m.m31, m.m32, m.m33)
+                new Vector4(m.m00, m.m10, -m.m20, m.m30),
+                new Vector4(m.m01, m.m11, -m.m21, m.m31),
+                new Vector4(m.m02, m.m12, -m.m22, m.m32),
+                new Vector4(m.m03, m.m13, -m.m23, m.m33)
             );
         }
 
@@ -116,8 +117,8 @@ namespace Calrinia.Stream.Utils
             // Arguments are column-major, so the listed rows become columns. The matrix maps depth
             // to OpenGL-style -1..1. Equal near and far planes divide by zero.
             IsarMatrix4x4 result = new IsarMatrix4x4(
-                (1.0f / tanHalfFovY),          0.0f,                                         0.0f,                           0.0f,
-                0.0f,                          (1.0f / aspectR),                             0.0f,                           0.0f,
+                (tanHalfFovY / aspectR),       0.0f,                                         0.0f,                           0.0f,
+                0.0f,                          tanHalfFovY,                                  0.0f,                           0.0f,
                 0.0f,                          0.0f,                                       -(farZ + nearZ) / nearFarRange, -(2 * farZ * nearZ) / nearFarRange,
                 0.0f,                          0.0f,                                       -1.0f,                          0.0f
                 );

@@ -184,11 +184,11 @@ namespace Calrinia.Stream.WebLib
 			// Close an element
 			public SignalingSerilazer CloseElement(string tag)
 		{
-			// Level -1 means this close matches the outermost open, which was written with literal
+			// Level 0 means this close matches the outermost open, which was written with literal
 			// brackets; any other level writes the escaped form. Closing more often than opening
-			// drives the level below -1 and GetIndent then throws.
+			// drives the level below 0 and GetIndent then throws.
 			indentLevel--;
-			if (indentLevel == -1)
+			if (indentLevel == 0)
 			{
                 xml.AppendLine($"{GetIndent()}</{tag}>"); 
 			}
@@ -233,14 +233,13 @@ namespace Calrinia.Stream.WebLib
         {
 			try
 			{
-				// Decodes entities in place, so every later call works on the already decoded
-				// string and decodes it again. For example "&amp;lt;" becomes "&lt;" on the first
-				// call and "<" on the second.
-				stringToDecode = DecodeHTMLEntities(stringToDecode);
+				// Decodes entities into a copy, so every call parses the target as it was set. For
+				// example "&amp;lt;" becomes "&lt;" on each call.
+				var decoded = DecodeHTMLEntities(stringToDecode);
 				xmlDoc = new XmlDocument();
 				// With a null resolver no external DTDs or entities are fetched while loading.
 				xmlDoc.XmlResolver = null;
-				xmlDoc.LoadXml(stringToDecode);
+				xmlDoc.LoadXml(decoded);
                 return true;
 			}
 			catch (Exception ex)
@@ -386,10 +385,10 @@ namespace Calrinia.Stream.WebLib
         {
             RenderConfig config = new RenderConfig();
 
-			// Each FindNodesByName call reparses and decodes the target again. Indexing an empty
-			// list returns null, so a missing RenderConfig leaves the config at defaults, but a
-			// missing child tag, an empty element or non-numeric text throws here.
-			if (FindNodesByName("RenderConfig")[0] != null) {
+			// Each FindNodesByName call reparses and decodes the target again. An invalid target or
+			// an empty list gives null, so a missing RenderConfig leaves the config at defaults, but
+			// a missing child tag, an empty element or non-numeric text throws here.
+			if (FindNodesByName("RenderConfig")?[0] != null) {
 				config.width = UInt32.Parse(FindNodesByName("Width")[0].FirstChild.Value);
                 config.height = UInt32.Parse(FindNodesByName("Height")[0].FirstChild.Value);
                 config.numViews = UInt32.Parse(FindNodesByName("NumViews")[0].FirstChild.Value);

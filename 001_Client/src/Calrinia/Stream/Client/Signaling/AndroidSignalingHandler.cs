@@ -22,16 +22,23 @@ namespace Calrinia.Stream.Client.Signaling
         internal static String Address;
         internal static uint Port;
 
+        // Native code keeps only the function pointers, so the delegates are held here for as long
+        // as it may call back.
+        static readonly Communication.OnSdpCallBackDelegate s_OnSdpCallBack = OnSdpCallBack;
+        static readonly Communication.OnIceCandidateCallBackDelegate s_OnIceCandidateCallBack = OnIceCandidateCallBack;
+        static readonly Communication.ShouldStartSignalingDelegate s_ShouldStartSignaling = ShouldStartSignaling;
+        static readonly Communication.StopSignalingDelegate s_StopSignaling = StopSignaling;
+
         /// <summary>
         /// Hands four static callbacks to the native library; they all dereference
         /// AndroidSignaling, so it must be set before native code calls back.
         /// </summary>
         internal static void Init()
         {
-            Communication.SetOnSdpCallBack(OnSdpCallBack, "");
-            Communication.SetOnIceCandidateCallBack(OnIceCandidateCallBack, "", 0, "");
-            Communication.SetShouldStartSignalingFP(ShouldStartSignaling);
-            Communication.SetStopSignalingFP(StopSignaling);
+            Communication.SetOnSdpCallBack(s_OnSdpCallBack, "");
+            Communication.SetOnIceCandidateCallBack(s_OnIceCandidateCallBack, "", 0, "");
+            Communication.SetShouldStartSignalingFP(s_ShouldStartSignaling);
+            Communication.SetStopSignalingFP(s_StopSignaling);
         }
 
         internal static void RegisterSignalingEventHandlers()

@@ -16,6 +16,8 @@ namespace Calrinia.Stream.Native.Signaling
         object _nativeApiLock = new object();
         StreamSignalingApi _signalingApi;
         IntPtr _nativeSignaling;
+        // Holds the callback delegates for as long as the native side may call them.
+        StreamSignalingApi.StreamSignalingProvider _provider;
 
         /// <summary>
         /// This handle pins the instance for the native side. Its pointer is the userData that
@@ -44,7 +46,7 @@ namespace Calrinia.Stream.Native.Signaling
                 _thisHandle = GCHandle.Alloc(this);
                 _thisPtr = GCHandle.ToIntPtr(_thisHandle);
 
-                var provider = new StreamSignalingApi.StreamSignalingProvider
+                _provider = new StreamSignalingApi.StreamSignalingProvider
                 {
                     userData = _thisPtr,
                     Start = Native_StartSignaling,
@@ -54,7 +56,7 @@ namespace Calrinia.Stream.Native.Signaling
                     SendIceCandidate = Native_SendIceCandidate
                 };
 
-                return _signalingApi.RegisterProvider(connectionHandle, provider, ref _nativeSignaling);
+                return _signalingApi.RegisterProvider(connectionHandle, _provider, ref _nativeSignaling);
             }
         }
 
