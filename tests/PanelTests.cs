@@ -155,6 +155,15 @@ namespace Calrinia.Tests
         }
 
         [Fact]
+        public void A_dialog_opened_over_another_keeps_the_invisible_layer_and_is_the_active_one()
+        {
+            HostScene.Start();
+            Run("click Panel/Menu/Pages/0/Connect", "click Panel/Menu/Pages/0/Connect");
+            Assert.True(Host.Program.Find("Main Camera/InvisibleLayer").activeSelf);
+            Assert.Same(MixedReality.Toolkit.UX.DialogPool.OpenDialog, DialogHandler.Instance.ActiveDialog);
+        }
+
+        [Fact]
         public void Keyboard_types_into_the_address_field_and_enter_ends_the_edit()
         {
             HostScene.Start();

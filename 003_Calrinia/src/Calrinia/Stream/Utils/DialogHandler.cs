@@ -64,8 +64,9 @@ namespace Calrinia.Stream.Utils
         /// <returns><see cref="IDialog"/> retreived from <see cref="_pool"/></returns>
         public IDialog Get()
         {
-            _invisibleLayer.SetActive(true);
+            // The pool dismisses an open dialog, whose handler hides the layer, so it is shown after.
             ActiveDialog = _pool.Get(DialogPool.Policy.DismissExisting);
+            _invisibleLayer.SetActive(true);
             // Whoever dismisses the dialog, this handler hides the layer and clears the active
             // dialog.
             ActiveDialog.OnDismissed += Dialog_Dismissed;
