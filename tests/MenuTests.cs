@@ -237,6 +237,17 @@ namespace Calrinia.Tests
         }
 
         [Fact]
+        public void Settings_are_still_saved_after_an_older_data_file_keeper_is_destroyed()
+        {
+            string data = HostScene.Start();
+            var older = Host.Program.Find("App/IO");
+            UnityEngine.Object.Instantiate(older, older.transform.parent);
+            UnityEngine.Object.Destroy(older);
+            Run(Tab(3), $"type {S}/DefaultPort 9410");
+            Assert.StartsWith("{\"DefaultPort\":9410,", File.ReadAllText(Path.Combine(data, "data.stream")));
+        }
+
+        [Fact]
         public void History_commands_refresh_a_known_server_hide_it_drop_a_bookmark_and_clear_empty_ones()
         {
             HostScene.Start();

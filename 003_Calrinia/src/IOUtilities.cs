@@ -103,6 +103,9 @@ public class IOUtilities : MonoBehaviour
 
     protected void OnDestroy()
     {
+        // Another instance that woke later stays the live one.
+        if (_instance != this)
+            return;
         _shuttingDown = true;
         _instance = null;
     }
