@@ -53,6 +53,22 @@ namespace Calrinia.Tests
         }
 
         [Fact]
+        public void Panel_reset_waits_until_the_camera_leaves_the_unset_pose()
+        {
+            HostScene.Start();
+            var panel = HostScene.Get<PanelViewModeManager>("Panel");
+            panel.transform.position = new Vector3(5, 5, 5);
+            panel.StartCoroutine(panel.ResetPanelPosition(false));
+            Player.Frame();
+            Near(new Vector3(5, 5, 5), panel.transform.position);
+
+            Camera(new Vector3(1, 1.6f, 0), 90);
+            Player.Frame();
+            Player.Frame();
+            Near(new Vector3(2.5f, 1.6f, 0), panel.transform.position);
+        }
+
+        [Fact]
         public void Follow_button_keeps_the_panel_in_front_of_the_moving_camera_until_turned_off()
         {
             HostScene.Start();

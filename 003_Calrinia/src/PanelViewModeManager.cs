@@ -99,9 +99,8 @@ public class PanelViewModeManager : MonoBehaviour
     /// </summary>
     public IEnumerator ResetPanelPosition(bool nearModeEnabled)
     {
-        // Waits while the camera is at the origin with a non-identity rotation. A pose of origin
-        // plus identity exits at once.
-        while (Camera.main.transform.position == Vector3.zero && Camera.main.transform.rotation != Quaternion.identity)
+        // Waits while the camera still has the unset pose: at the origin with the identity rotation.
+        while (Camera.main.transform.position == Vector3.zero && Camera.main.transform.rotation == Quaternion.identity)
         {
             yield return new WaitForEndOfFrame();
         }
