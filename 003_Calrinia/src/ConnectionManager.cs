@@ -116,7 +116,7 @@ public class ConnectionManager : MonoBehaviour
 
         // Ends every hover the canvas proxy interactor still holds from before the stream page was
         // opened.
-        foreach (IXRHoverInteractable interactable in _canvasProxyInteractor?.interactablesHovered)
+        foreach (IXRHoverInteractable interactable in _canvasProxyInteractor?.interactablesHovered ?? new List<IXRHoverInteractable>())
         {
             interactable.OnHoverExited(new HoverExitEventArgs());
         }
@@ -222,9 +222,9 @@ public class ConnectionManager : MonoBehaviour
         if (containsPortIdentifier)
         {
             string[] splits = ipText.Split(':');
-            // Text with more than one colon is rejected. The port part only has to parse as a
-            // uint.
-            if (splits.Length != 2 || !uint.TryParse(splits[1], out port))
+            // Text with more than one colon is rejected. The port part has to parse as a uint no
+            // higher than the highest port.
+            if (splits.Length != 2 || !uint.TryParse(splits[1], out port) || port > IPEndPoint.MaxPort)
                 return false;
 
             tmpIpAddress = splits[0];
