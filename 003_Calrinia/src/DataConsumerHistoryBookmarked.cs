@@ -209,7 +209,7 @@ public class DataConsumerHistoryBookmarked : DataConsumerCustomBase
                               .SetBody(message)
                               .SetNegative("Revert", args => 
                               {
-                                  ChangeIconAndText(false);
+                                  ChangeIconAndText(true);
                               })
                               .SetPositive("Confirm", (args) =>
                               {
