@@ -27,7 +27,7 @@ public class SortedSerializableDictionary<TKey, TValue> : SortedDictionary<TKey,
             _entries.Add(new SerializableDictionaryEntry(kvp.Key, kvp.Value));
         }
 
-        _entries.OrderBy(x => x.Value);
+        _entries = _entries.OrderBy(x => x.Value).ToList();
     }
 
     void ISerializationCallbackReceiver.OnAfterDeserialize()
@@ -41,7 +41,7 @@ public class SortedSerializableDictionary<TKey, TValue> : SortedDictionary<TKey,
             Add(entry.Key, entry.Value);
         }
 
-        _entries.OrderBy(x => x.Value);
+        _entries = _entries.OrderBy(x => x.Value).ToList();
     }
 
     /// <summary>
