@@ -77,8 +77,8 @@ public class IOUtilities : MonoBehaviour
     {
         get
         {
-            // After quit or destroy, reports no instance so teardown code doesn't save through a
-            // dying object.
+            // After quit or the live instance's destroy, reports no instance so teardown code
+            // doesn't save through a dying object.
             if (_shuttingDown)
             {
                 return false;
