@@ -128,6 +128,17 @@ namespace Calrinia.Tests
         }
 
         [Fact]
+        public void A_connection_the_plugin_refuses_fails_at_once()
+        {
+            HostScene.Start();
+            Connect("127.0.0.1:0");
+
+            Assert.True(FramesUntil(() => DialogPool.OpenDialog != null, 30));
+            Assert.Equal("Connection Failed", DialogPool.OpenDialog.Header);
+            Assert.Equal(SessionState.Created, Client.SessionState);
+        }
+
+        [Fact]
         public void The_server_going_away_disconnects_and_a_new_connection_works()
         {
             var server = new Server(0);

@@ -216,6 +216,9 @@ namespace Calrinia.Stream.DataChannel
         {
             lock (_nativeApiLock)
             {
+                // A channel whose session failed before Create holds nothing to release.
+                if (!_thisHandle.IsAllocated)
+                    return;
                 // The native channel is destroyed first because callbacks still find this instance
                 // through the handle until then.
                 _dataChannelApi.Destroy(ref _nativeDataChannel);
