@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -218,7 +219,7 @@ namespace Calrinia.Tests
 
             // An empty address fails the native creation: the session stops and is ready again,
             // and listeners get each state it went through.
-            var states = new System.Collections.Generic.List<SessionState>();
+            var states = new List<SessionState>();
             session.StateChanged += states.Add;
             session.InitiateConnection("", 9999, 1);
             session.Tick();
