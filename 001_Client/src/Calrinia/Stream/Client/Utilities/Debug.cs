@@ -3,7 +3,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-using Debugger = UnityEngine.Debug;
+using UnityDebug = UnityEngine.Debug;
 
 namespace Calrinia.Stream.Client.Utilities
 {
@@ -38,7 +38,7 @@ namespace Calrinia.Stream.Client.Utilities
         {
             // The compiler fills the caller arguments at each call site; callers pass only the
             // message, and only the message goes to Unity's log.
-            Debugger.Log(message);
+            UnityDebug.Log(message);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Calrinia.Stream.Client.Utilities
             [CallerFilePath] string file = "",
             [CallerLineNumber] int line = 0)
         {
-            Debugger.LogWarning(message);
+            UnityDebug.LogWarning(message);
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Calrinia.Stream.Client.Utilities
         {
             // Unlike Log and LogWarning, the file path comes before the member name here, which
             // matters only to callers passing these arguments by position.
-            Debugger.LogError(message);
+            UnityDebug.LogError(message);
         }
 
         /// <summary>

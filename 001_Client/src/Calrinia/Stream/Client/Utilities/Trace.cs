@@ -3,12 +3,12 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-using Debugger = UnityEngine.Debug;
+using UnityDebug = UnityEngine.Debug;
 
 namespace Calrinia.Stream.Client.Utilities
 {
     /// <summary>
-    /// Trace utitilies.
+    /// Trace utilities.
     /// </summary>
     static class Trace
     {
@@ -25,7 +25,7 @@ namespace Calrinia.Stream.Client.Utilities
             [CallerLineNumber] int line = 0)
         {
             // The compiler fills the caller arguments; only the message is written to Unity's log.
-            Debugger.Log(message);
+            UnityDebug.Log(message);
         }
 
         /// <summary>
@@ -41,7 +41,7 @@ namespace Calrinia.Stream.Client.Utilities
             [CallerLineNumber] int line = 0)
         {
             // Same parameter order as Log: member name, file path, line.
-            Debugger.LogWarning(message);
+            UnityDebug.LogWarning(message);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Calrinia.Stream.Client.Utilities
             [CallerLineNumber] int line = 0)
         {
             // Here the member name comes before the file path, matching the other Trace methods.
-            Debugger.LogError(message);
+            UnityDebug.LogError(message);
         }
     }
 }
