@@ -13,7 +13,7 @@ namespace Calrinia.Stream.WebLib
 	/// Builds nested signaling messages into one buffer and parses received messages held in a
 	/// separate target string; the two sides share no state.
 	/// </summary>
-	internal class SignalingSerilazer
+	internal class SignalingSerializer
 	{
 		private StringBuilder xml;
 		private int indentLevel;
@@ -21,7 +21,7 @@ namespace Calrinia.Stream.WebLib
 		private XmlDocument? xmlDoc;
 		string stringToDecode;
 
-		public SignalingSerilazer()
+		public SignalingSerializer()
 		{
 			xml = new StringBuilder();
 			indentLevel = 0;
@@ -84,7 +84,7 @@ namespace Calrinia.Stream.WebLib
 		}
 
 		// Add an element to message
-		public SignalingSerilazer AddElement(string tag, string content)
+		public SignalingSerializer AddElement(string tag, string content)
 		{
 			// Only the first element written into an empty buffer uses literal angle brackets;
 			// every later element is entity-escaped, so nested content reaches the wire as text
@@ -102,7 +102,7 @@ namespace Calrinia.Stream.WebLib
 		}
 
 		// Add an element with attributes
-		public SignalingSerilazer AddElementWithAttributes(string tag, Dictionary<string, string> attributes, string content = "")
+		public SignalingSerializer AddElementWithAttributes(string tag, Dictionary<string, string> attributes, string content = "")
 		{
 			// make one long string of all attributes
 			string attrString = string.Join(" ", attributes.Select(attr => $"{attr.Key}=&quot;{attr.Value}&quot;"));
@@ -133,14 +133,14 @@ namespace Calrinia.Stream.WebLib
 			return this;
 		}
 
-		public SignalingSerilazer AddNewLine()
+		public SignalingSerializer AddNewLine()
         {
 			xml.AppendLine();
 			return this;
         }
 
 		// Open a new element
-		public SignalingSerilazer OpenElement(string tag, Dictionary<string, string> attributes = null)
+		public SignalingSerializer OpenElement(string tag, Dictionary<string, string> attributes = null)
 		{
 			// Attribute values are wrapped in escaped quotes in both branches, so they become real
 			// quotes only after the receiver decodes entities.
@@ -174,7 +174,7 @@ namespace Calrinia.Stream.WebLib
 			return this;
 		}
 
-		public SignalingSerilazer AddRaw(string raw)
+		public SignalingSerializer AddRaw(string raw)
         {
 			// append new raw info to message
 			xml.Append($"{GetIndent()}{raw}");
@@ -182,7 +182,7 @@ namespace Calrinia.Stream.WebLib
 		}
 
 			// Close an element
-			public SignalingSerilazer CloseElement(string tag)
+			public SignalingSerializer CloseElement(string tag)
 		{
 			// Level 0 means this close matches the outermost open, which was written with literal
 			// brackets; any other level writes the escaped form. Closing more often than opening
