@@ -26,7 +26,7 @@ namespace Calrinia.Stream.Client
         private IsarHandle _isarHandle;
         internal StreamDataManager _dataManager;
 
-        private bool _shouldUseDepracatedHeadPose;
+        private bool _shouldUseDeprecatedHeadPose;
 
         /// <summary>
         /// Executed when the native Session has reset its state to <see cref="SessionState.Disposed"/>.
@@ -74,7 +74,7 @@ namespace Calrinia.Stream.Client
             }
         }
 
-        internal bool WasConnectionSuccesfull
+        internal bool WasConnectionSuccessful
         {
             get; private set;
         }
@@ -85,13 +85,13 @@ namespace Calrinia.Stream.Client
         /// </summary>
         private bool ValidTransition(SessionState desiredState)
         {
-            return s_SuccessfullTransititon[_state] == desiredState || s_UnsuccessfullTransititon[_state] == desiredState;
+            return _successfulTransition[_state] == desiredState || _unsuccessfulTransition[_state] == desiredState;
         }
 
         /// <summary>
         /// The state to move on to when the transition from a state is succesfull.
         /// </summary>
-        private readonly Dictionary<SessionState, SessionState> s_SuccessfullTransititon
+        private readonly Dictionary<SessionState, SessionState> _successfulTransition
             = new Dictionary<SessionState, SessionState>()
         {
             {SessionState.Created,SessionState.Initializing },
@@ -108,7 +108,7 @@ namespace Calrinia.Stream.Client
         /// <summary>
         /// Backup option to fallback to in case a transition to a state is not succesfull.
         /// </summary>
-        private readonly Dictionary<SessionState, SessionState> s_UnsuccessfullTransititon
+        private readonly Dictionary<SessionState, SessionState> _unsuccessfulTransition
             = new Dictionary<SessionState, SessionState>()
         {
             {SessionState.Created,SessionState.Disposed },
@@ -140,7 +140,7 @@ namespace Calrinia.Stream.Client
             {
                 // An invalid request never throws; it moves the session along the fallback path
                 // instead.
-                _state = s_UnsuccessfullTransititon[_state];
+                _state = _unsuccessfulTransition[_state];
             }
 
             // Entering a state runs its side effects, and several of them recurse into
@@ -161,7 +161,7 @@ namespace Calrinia.Stream.Client
                         InitializeDataChannelsAndCustomSignaling();
                     break;
                 case SessionState.SettingUpConnection:
-                    WasConnectionSuccesfull = false;
+                    WasConnectionSuccessful = false;
                     StartSession();
                     break;
                 case SessionState.Connecting:
@@ -468,7 +468,7 @@ namespace Calrinia.Stream.Client
             }
             else if (newState == IsarConnectionState.Connected) //btw `Connecting` is only being thrown by the host. But we use our internal `Connecting` state.
             {
-                target.WasConnectionSuccesfull = true;
+                target.WasConnectionSuccessful = true;
                 target.HandleVersioning();
             }
 
@@ -480,7 +480,7 @@ namespace Calrinia.Stream.Client
             _clientApi.GetConnectionInfo(IsarHandle, out var connectionInfo);
             Debug.Log($"[StreamSessionManager]: Server's version is {connectionInfo.remoteVersion}");
             //So far, all versions before our set version in the constant, were using the deprecated head pose.
-            _shouldUseDepracatedHeadPose =
+            _shouldUseDeprecatedHeadPose =
                 connectionInfo.remoteVersion.PackedValue < VERSION_AFTER_HEADPOSE_CHANGE;
         }
 
@@ -551,9 +551,9 @@ namespace Calrinia.Stream.Client
             outputTexture = _dataManager.OutputTexture;
             try
             {
-                _dataManager.UpdateHeadPose(_shouldUseDepracatedHeadPose);
+                _dataManager.UpdateHeadPose(_shouldUseDeprecatedHeadPose);
 
-                if (_shouldUseDepracatedHeadPose)
+                if (_shouldUseDeprecatedHeadPose)
                 {
                     _clientApi.PushViewPose_Deprecated(IsarHandle, _dataManager.CurrentPose_Deprecated);
                 }
