@@ -166,7 +166,7 @@ namespace Calrinia.Stream
                 {
                     return false;
                 }
-                poses[i] = pose.ToIsar(apply180UIYoda: true);
+                poses[i] = pose.ToIsar(rotate180AboutY: true);
             }
             return true;
         }

@@ -50,10 +50,10 @@ namespace Calrinia.Stream.Utils
             return pose;
         }
 
-        public static IsarJointPose ToIsar(this HandJointPose pose, bool apply180UIYoda)
+        public static IsarJointPose ToIsar(this HandJointPose pose, bool rotate180AboutY)
         {
             // The joint is turned half a turn about its own Y axis before the handedness switch.
-            var rotation = apply180UIYoda ? pose.Rotation * Quaternion.Euler(0, 180, 0) : pose.Rotation;
+            var rotation = rotate180AboutY ? pose.Rotation * Quaternion.Euler(0, 180, 0) : pose.Rotation;
             return new IsarJointPose(rotation.ToRightHanded().ToIsar(), pose.Position.ToRightHanded().ToIsar(), pose.Radius, IsarJointPoseAccuracy.High);
         }
 
@@ -108,32 +108,27 @@ namespace Calrinia.Stream.Utils
 
         internal static IsarMatrix4x4 CalculateProjMatrix(float verticalFOV, float aspectR, float nearZ, float farZ)
         {
-            float degToRad = (float)Math.PI / 180.0f;
-            // The variable holds the cotangent, not the tangent: at a 90 degree FOV it is
-            // 1/tan(45°) = 1.
-            float tanHalfFovY = (float)1.0f / (float)Mathf.Tan(degToRad * (verticalFOV / 2.0f));
+            // The cotangent of half the field of view: at a 90 degree FOV it is 1/tan(45°) = 1.
+            float cotHalfFovY = 1.0f / Mathf.Tan(Mathf.Deg2Rad * (verticalFOV / 2.0f));
             float nearFarRange = farZ - nearZ;
 
             // Arguments are column-major, so the listed rows become columns. The matrix maps depth
             // to OpenGL-style -1..1. Equal near and far planes divide by zero.
-            IsarMatrix4x4 result = new IsarMatrix4x4(
-                (tanHalfFovY / aspectR),       0.0f,                                         0.0f,                           0.0f,
-                0.0f,                          tanHalfFovY,                                  0.0f,                           0.0f,
+            return new IsarMatrix4x4(
+                (cotHalfFovY / aspectR),       0.0f,                                         0.0f,                           0.0f,
+                0.0f,                          cotHalfFovY,                                  0.0f,                           0.0f,
                 0.0f,                          0.0f,                                       -(farZ + nearZ) / nearFarRange, -(2 * farZ * nearZ) / nearFarRange,
                 0.0f,                          0.0f,                                       -1.0f,                          0.0f
                 );
-
-            return result;
         }
 
         internal static float GetHorizontalFovFromVertical(float verticalFOV, float aspectR)
         {
-            // The name says half, but this is the full FOV in radians; it is halved inside Tan.
-            // For example a 60 degree vertical FOV with aspect 16/9 gives 2·atan(tan 30°·1.778) ≈
-            // 91.5 degrees.
-            float halfFOV = ((float)Math.PI / 180.0f) * verticalFOV;
+            // The full FOV in radians; it is halved inside Tan. For example a 60 degree vertical FOV
+            // with aspect 16/9 gives 2·atan(tan 30°·1.778) ≈ 91.5 degrees.
+            float verticalFovRad = Mathf.Deg2Rad * verticalFOV;
             // 57.29578 converts radians to degrees.
-            return (float)2.0f * (float)Mathf.Atan((float)Mathf.Tan((float)halfFOV/2.0f) * aspectR) * 57.29578f;
+            return 2.0f * Mathf.Atan(Mathf.Tan(verticalFovRad / 2.0f) * aspectR) * 57.29578f;
         }
     }
 }
