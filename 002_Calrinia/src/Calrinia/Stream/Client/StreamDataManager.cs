@@ -71,15 +71,13 @@ namespace Calrinia.Stream.Client
                 // Handedness is used as 1 for left and 2 for right here, so subtracting one gives
                 // an index of 0 or 1 into the per-hand arrays; any other value would go out of
                 // range in _detectedSent.
-                var value = args.Handedness - 1;
-                _axis1Ds[0].identifier = (uint)value;
+                _axis1Ds[0].identifier = (uint)(args.Handedness - 1);
                 _axis1Ds[0].value = args.ControllerState.trigger;
 
                 _axis1Ds[1] = new IsarAxis1D();
                 // Grip identifiers follow the two trigger identifiers: with handedness 1 the
                 // trigger gets 0 and the grip gets 2, and with handedness 2 they get 1 and 3.
-                value = 2 + (args.Handedness - 1);
-                _axis1Ds[1].identifier = (uint)value;
+                _axis1Ds[1].identifier = (uint)(2 + (args.Handedness - 1));
                 _axis1Ds[1].value = args.ControllerState.grip;
 
                 // Empty arrays are still pinned and passed, and their lengths of zero are passed
@@ -98,8 +96,7 @@ namespace Calrinia.Stream.Client
                 _handPose.JointPoses = args.HandJoints;
 
                 _controllerPose = new Pose(args.ControllerPosition, args.ControllerRotation).ToIsar();
-                var pointerPose = new Pose(args.ControllerState.pointerPosition, args.ControllerState.pointerRotation);
-                _pointerPose = pointerPose.ToIsar();
+                _pointerPose = new Pose(args.ControllerState.pointerPosition, args.ControllerState.pointerRotation).ToIsar();
 
                 // The type actually sent can differ from the event type, because an update for a
                 // hand that has not yet been announced is turned into a detection.
@@ -232,8 +229,7 @@ namespace Calrinia.Stream.Client
         {
             try
             {
-                var isarFrame = new IsarGraphicsApiFrame();
-                IsarError error = PullFrame(connectionHandle, out isarFrame);
+                IsarError error = PullFrame(connectionHandle, out var isarFrame);
 
                 // Frames from any graphics API other than Unity are dropped, and no texture is
                 // changed.
@@ -314,7 +310,6 @@ namespace Calrinia.Stream.Client
 
         private IsarError PullFrame(IsarHandle connectionHandle, out IsarGraphicsApiFrame isarFrame)
         {
-            isarFrame = new();
             return _clientApi.PullFrame(connectionHandle, out isarFrame);
         }
 

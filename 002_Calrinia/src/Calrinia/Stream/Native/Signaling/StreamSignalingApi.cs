@@ -83,7 +83,7 @@ namespace Calrinia.Stream.Native.Signaling
         /// Sets the current remote IceCandidates.
         /// </summary>
         internal delegate IsarError IsarSetRemoteIceCandidate(IntPtr isarSignaling, string sdpMid, int mLineIndex,
-            string sdpsizedCandidate);
+            string candidate);
 
 
         /// <summary>
