@@ -141,9 +141,9 @@ public class DataConsumerBookmarkedElement : DataConsumerCustomBase
 
         // When parsing yields no address, the raw text is validated as typed.
         string ipAddress = !string.IsNullOrEmpty(parsedIpWithPort.Item1) ? parsedIpWithPort.Item1 : AddressInputField.text;
-        string validationID;
+        string ipFromDNS;
 
-        if (!ConnectionManager.TryValidatingIPAddress(ipAddress,out validationID))
+        if (!ConnectionManager.TryValidatingIPAddress(ipAddress,out ipFromDNS))
         {
             ShowWarningDialog("Invalid IP Address", "You have entered an invalid IP Address. Please enter a valid address !");
             return _lastStoredData;
@@ -239,7 +239,7 @@ public class DataConsumerBookmarkedElement : DataConsumerCustomBase
     /// checked there. A lone valid address yields it with port 0; anything unparsable yields an
     /// empty address.
     /// </summary>
-    private bool ParseAddressAndPort(string text,out Tuple<string,uint> ipAddress)
+    private bool ParseAddressAndPort(string text,out Tuple<string,uint> addressWithPort)
     {
 
         var fields = text.Split(':');
@@ -248,20 +248,20 @@ public class DataConsumerBookmarkedElement : DataConsumerCustomBase
         {
             if (!IPAddress.TryParse(fields[0], out var address))
             {
-                ipAddress = new Tuple<string, uint>(string.Empty, 0);
+                addressWithPort = new Tuple<string, uint>(string.Empty, 0);
                 return false;
             }
-            ipAddress = new Tuple<string, uint>(fields[0], 0);
+            addressWithPort = new Tuple<string, uint>(fields[0], 0);
             return false;
         }
 
         // Only the first two colon-separated parts are read, so any extra parts are ignored.
         if (!uint.TryParse(fields[1], out var port))
         {
-            ipAddress = new Tuple<string, uint>(string.Empty, 0);
+            addressWithPort = new Tuple<string, uint>(string.Empty, 0);
             return false;
         }
-        ipAddress = new Tuple<string, uint>(fields[0], port);
+        addressWithPort = new Tuple<string, uint>(fields[0], port);
 
         return true;
     }

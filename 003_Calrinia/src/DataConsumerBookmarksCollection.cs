@@ -37,12 +37,12 @@ public class DataConsumerBookmarksCollection : DataConsumerCollectionCustomBase
         itemPlacer.StartPlacement();
         InstantiateTrackedPrefabs(itemPlacer, indexRangeStart, indexRangeCount, requestRef);
 
-        DataControllerHistory test = DataController as DataControllerHistory;
+        DataControllerHistory historyController = DataController as DataControllerHistory;
 
-        if(test!=null)
+        if(historyController!=null)
         {
             // Hands the bookmarks scroll view, the parent's ScrollRect, to the history controller.
-            test.BookmarksScrollRect = transform.parent.GetComponent<ScrollRect>();
+            historyController.BookmarksScrollRect = transform.parent.GetComponent<ScrollRect>();
         }
     }
 
@@ -60,8 +60,8 @@ public class DataConsumerBookmarksCollection : DataConsumerCollectionCustomBase
             bool isBookmarked = element.IsBookmarked;
             if (isBookmarked)
             {
-                bool isPooledObject = false;
-                GameObject itemGO = GetPrefabInstance(itemIndex, prefabCollectionParent, true, out isPooledObject);
+                bool isNewObject = false;
+                GameObject itemGO = GetPrefabInstance(itemIndex, prefabCollectionParent, true, out isNewObject);
 
                 if (itemPlacer != null)
                 {
@@ -71,9 +71,9 @@ public class DataConsumerBookmarksCollection : DataConsumerCollectionCustomBase
                 {
                     Debug.LogWarning("DataConsumerCollection has no DataCollectionItemPlacer assigned. Can't place requested item.");
                 }
-                // Pooled objects already carry their data consumers; only fresh instances need
-                // them bound to the key path.
-                if (!isPooledObject)
+                // Fresh instances got their data consumers bound when they were made; only pooled
+                // ones need them bound to the key path.
+                if (!isNewObject)
                 {
                     UpdatePrefabDataConsumers(itemGO, itemKeyPath);
                 }

@@ -54,13 +54,13 @@ public class DataConsumerCodecSettings : DataConsumerCustomBase
         string localKeyPath, object value, DataChangeType dataChangeType)
     {
         // The stored value is taken as a toggle index; a non-int value throws here.
-        var settings = (int)value;
+        var codecIndex = (int)value;
 
         // Re-selecting only on a change stops the selection and the stored value from updating
         // each other in a loop.
-        if (_codecSettings.CurrentIndex != settings)
+        if (_codecSettings.CurrentIndex != codecIndex)
         {
-            _codecSettings.SetSelection(settings, true);
+            _codecSettings.SetSelection(codecIndex, true);
         }
     }
 

@@ -218,28 +218,28 @@ public class DataConsumerHistoryBookmarked : DataConsumerCustomBase
                               .Show();
     }
 
-    private bool ParseAddressAndPort(string text, out Tuple<string, uint> ipAddress)
+    private bool ParseAddressAndPort(string text, out Tuple<string, uint> addressWithPort)
     {
         var split = text.Split(':');
         if (split.Length == 1)
         {
             if (!IPAddress.TryParse(split[0], out _))
             {
-                ipAddress = new Tuple<string, uint>(string.Empty, 0);
+                addressWithPort = new Tuple<string, uint>(string.Empty, 0);
                 return false;
             }
 
-            ipAddress = new Tuple<string, uint>(split[0], 0);
+            addressWithPort = new Tuple<string, uint>(split[0], 0);
             return false;
         }
 
         if (!uint.TryParse(split[1], out var port))
         {
-            ipAddress = new Tuple<string, uint>(string.Empty, 0);
+            addressWithPort = new Tuple<string, uint>(string.Empty, 0);
             return false;
         }
 
-        ipAddress = new Tuple<string, uint>(split[0], port);
+        addressWithPort = new Tuple<string, uint>(split[0], port);
         return true;
     }
 }
