@@ -24,7 +24,7 @@ public class BindingVisualController : MonoBehaviour
         _visualizedAction = inputAction;
     }
 
-    internal void SetControllsActive(bool active)
+    internal void SetControlsActive(bool active)
     {
         // Active uses the normal color and inactive the disabled color of the ColorBlock, so both
         // states are set in the inspector.

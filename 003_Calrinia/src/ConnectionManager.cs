@@ -71,7 +71,7 @@ public class ConnectionManager : MonoBehaviour
     /// <summary>
     /// Regex pattern of a valid IPv4 address
     /// </summary>
-    private const string IpAddresPattern = @"^(?<ip>(\d{1,3}\.){3}\d{1,3})(:\d{1,5})?$";
+    private const string IpAddressPattern = @"^(?<ip>(\d{1,3}\.){3}\d{1,3})(:\d{1,5})?$";
     /// <summary>
     /// Regex pattern of a valid DNS name
     /// </summary>
@@ -195,7 +195,7 @@ public class ConnectionManager : MonoBehaviour
     {
 
         // The invalid-address dialog also runs the disconnect reset delegate on OK.
-        Singleton<DialogHandler>.Instance.Get()
+        DialogHandler.Instance.Get()
             .SetHeader(header)
             .SetBody(message)
             .SetNeutral("OK", args =>
@@ -343,7 +343,7 @@ public class ConnectionManager : MonoBehaviour
             return false;
         }
 
-        if (!Regex.IsMatch(ipString, IpAddresPattern))
+        if (!Regex.IsMatch(ipString, IpAddressPattern))
         {
             return false;
         }

@@ -13,13 +13,13 @@ public static class DateTimeExtensions
 
     public static string[] FromTimestamp(this string timestampStr)
     {
-        bool validParaph =
+        bool isValid =
             DateTime.TryParseExact(timestampStr, "yyyyMMddHHmmssfff",
                 System.Globalization.CultureInfo.InvariantCulture,
                 System.Globalization.DateTimeStyles.None, out DateTime timestamp);
 
         // Always returns two entries, time then date; an unparsable string gives two blanks so
         // callers can index without checks.
-        return validParaph ? new string[2] {timestamp.ToString("HH:mm:ss"),timestamp.ToString("dd/MM/yyyy") } : new string[2] { "  ", "  "};
+        return isValid ? new string[2] {timestamp.ToString("HH:mm:ss"),timestamp.ToString("dd/MM/yyyy") } : new string[2] { "  ", "  "};
     }
 }

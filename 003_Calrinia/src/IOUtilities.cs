@@ -16,7 +16,7 @@ public class IOUtilities : MonoBehaviour
     /// Neither serialized block may contain three consecutive newlines, or the split would no
     /// longer give settings then history.
     /// </summary>
-    private readonly string _dataSeperator = "\n\n\n";
+    private readonly string _dataSeparator = "\n\n\n";
 
     [SerializeField]
     private DataSourceHistory _historySource;
@@ -58,7 +58,7 @@ public class IOUtilities : MonoBehaviour
 
         // The file holds the settings, then the separator, then the history, as written by
         // SaveDataToFile.
-        string[] fileData = File.ReadAllText(_filePath).Split(_dataSeperator);
+        string[] fileData = File.ReadAllText(_filePath).Split(_dataSeparator);
         _loadedSettings = fileData[0];
         _loadedHistory = fileData[1];
     }
@@ -66,8 +66,8 @@ public class IOUtilities : MonoBehaviour
     internal void SaveDataToFile()
     {
         string dataSettings = _settingsSource.GetSettingsSerialized();
-        string dataHistroy = _historySource.GetServersSerialized();
-        string data = dataSettings + _dataSeperator + dataHistroy;
+        string dataHistory = _historySource.GetServersSerialized();
+        string data = dataSettings + _dataSeparator + dataHistory;
         CreateFileIfNeeded();
         WriteDataToFile(data);
 

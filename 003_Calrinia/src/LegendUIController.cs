@@ -228,7 +228,7 @@ public class LegendUIController : MonoBehaviour
     {
         // The system cursor is hidden while the spatial mouse drives input.
         Cursor.visible = !mouseEnabled;
-        _managerToggleMouseVisual.SetControllsActive(mouseEnabled);
+        _managerToggleMouseVisual.SetControlsActive(mouseEnabled);
     }
 
     private void _simulator_ControllerSimulationModeChanged(ControllerSimulationMode newMode)
@@ -238,7 +238,7 @@ public class LegendUIController : MonoBehaviour
         // added by this class.
         foreach (BindingVisualController controller in _controllerVisuals)
         {
-            controller.SetControllsActive(controllersEnabled);
+            controller.SetControlsActive(controllersEnabled);
         }
 
         if (controllersEnabled)
@@ -265,7 +265,7 @@ public class LegendUIController : MonoBehaviour
     {
         foreach (BindingVisualController camVisual in _cameraVisuals)
         {
-            camVisual.SetControllsActive(camEnabled);
+            camVisual.SetControlsActive(camEnabled);
         }
     }
 

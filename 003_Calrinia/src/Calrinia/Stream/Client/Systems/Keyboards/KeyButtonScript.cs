@@ -99,10 +99,10 @@ namespace Calrinia.Stream.Client.Systems.Keyboards
             
             // Splitting on every invalid file-name char and rejoining drops them, so the result
             // equals keyValue only when the key holds none; e.g. "a/" becomes "a".
-            var containsInvalidChars = string.Join("", keyValue.Split(Path.GetInvalidFileNameChars() ));
+            var keyValueWithoutInvalidChars = string.Join("", keyValue.Split(Path.GetInvalidFileNameChars() ));
             // Keys whose value has a character not allowed in file names are hidden; Enter is
             // skipped above so it always stays visible.
-            gameObject.SetActive(keyValue.Equals(containsInvalidChars));
+            gameObject.SetActive(keyValue.Equals(keyValueWithoutInvalidChars));
         }
 
         #region Key Interact
