@@ -19,7 +19,7 @@ public class DataSourceSettings : DataSourceGOBase
     /// Preset bandwidth in kbps, used for every codec except HEVC.
     /// </summary>
     [SerializeField]
-    private static SortedSerializableDictionary<BandwidthSettings, uint> _lowNeedBandwithPresetsValueLookup = new SortedSerializableDictionary<BandwidthSettings, uint>()
+    private static SortedSerializableDictionary<BandwidthSettings, uint> _lowNeedBandwidthPresetsValueLookup = new SortedSerializableDictionary<BandwidthSettings, uint>()
     {
         { BandwidthSettings.Low,    10000u },
         { BandwidthSettings.Medium, 15000u },
@@ -30,7 +30,7 @@ public class DataSourceSettings : DataSourceGOBase
     /// low table.
     /// </summary>
     [SerializeField]
-    private static SortedSerializableDictionary<BandwidthSettings, uint> _highNeedBandwithPresetsValueLookup = new SortedSerializableDictionary<BandwidthSettings, uint>()
+    private static SortedSerializableDictionary<BandwidthSettings, uint> _highNeedBandwidthPresetsValueLookup = new SortedSerializableDictionary<BandwidthSettings, uint>()
     {
         { BandwidthSettings.Low,    20000u },
         { BandwidthSettings.Medium, 36000u },
@@ -122,9 +122,9 @@ public class DataSourceSettings : DataSourceGOBase
         // HEVC selects the high table. Every other codec uses the low table.
         bool isCodecSettingHigh = CurrentSettings.CodecPreference == CodecSettings.H265;
 
-        SetValue(_highPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwithPresetsValueLookup[BandwidthSettings.High] : _lowNeedBandwithPresetsValueLookup[BandwidthSettings.High]);
-        SetValue(_mediumPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwithPresetsValueLookup[BandwidthSettings.Medium] : _lowNeedBandwithPresetsValueLookup[BandwidthSettings.Medium]);
-        SetValue(_lowPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwithPresetsValueLookup[BandwidthSettings.Low] : _lowNeedBandwithPresetsValueLookup[BandwidthSettings.Low]);
+        SetValue(_highPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwidthPresetsValueLookup[BandwidthSettings.High] : _lowNeedBandwidthPresetsValueLookup[BandwidthSettings.High]);
+        SetValue(_mediumPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwidthPresetsValueLookup[BandwidthSettings.Medium] : _lowNeedBandwidthPresetsValueLookup[BandwidthSettings.Medium]);
+        SetValue(_lowPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwidthPresetsValueLookup[BandwidthSettings.Low] : _lowNeedBandwidthPresetsValueLookup[BandwidthSettings.Low]);
 
         // The non-atomic call happens during initialization, which is already inside the change
         // set opened in InitializeDataSource.
@@ -135,9 +135,9 @@ public class DataSourceSettings : DataSourceGOBase
 
         DataChangeSetEnd();
 
-        NotifyDataChanged(_highPresetValuePath ?? "", (isCodecSettingHigh ? _highNeedBandwithPresetsValueLookup[BandwidthSettings.High] : _lowNeedBandwithPresetsValueLookup[BandwidthSettings.High]), dataChangeType: DataChangeType.DatumModified);
-        NotifyDataChanged(_mediumPresetValuePath ?? "", (isCodecSettingHigh ? _highNeedBandwithPresetsValueLookup[BandwidthSettings.Medium] : _lowNeedBandwithPresetsValueLookup[BandwidthSettings.Medium]), dataChangeType: DataChangeType.DatumModified);
-        NotifyDataChanged(_lowPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwithPresetsValueLookup[BandwidthSettings.Low] : _lowNeedBandwithPresetsValueLookup[BandwidthSettings.Low], dataChangeType: DataChangeType.DatumModified);
+        NotifyDataChanged(_highPresetValuePath ?? "", (isCodecSettingHigh ? _highNeedBandwidthPresetsValueLookup[BandwidthSettings.High] : _lowNeedBandwidthPresetsValueLookup[BandwidthSettings.High]), dataChangeType: DataChangeType.DatumModified);
+        NotifyDataChanged(_mediumPresetValuePath ?? "", (isCodecSettingHigh ? _highNeedBandwidthPresetsValueLookup[BandwidthSettings.Medium] : _lowNeedBandwidthPresetsValueLookup[BandwidthSettings.Medium]), dataChangeType: DataChangeType.DatumModified);
+        NotifyDataChanged(_lowPresetValuePath ?? "", isCodecSettingHigh ? _highNeedBandwidthPresetsValueLookup[BandwidthSettings.Low] : _lowNeedBandwidthPresetsValueLookup[BandwidthSettings.Low], dataChangeType: DataChangeType.DatumModified);
 
     }
 
@@ -158,36 +158,36 @@ public class DataSourceSettings : DataSourceGOBase
     /// </summary>
     public override void SetValue(string resolvedKeyPath, object newValue, bool isAtomicChange = false)
     {
-        string keyAux = resolvedKeyPath;
+        string settingKey = resolvedKeyPath;
         bool containsDataSourceType = resolvedKeyPath.Contains('.');
         if (containsDataSourceType)
         {
             // For example, "settings.DefaultPort" gives "DefaultPort".
-            keyAux = resolvedKeyPath.Split('.')[1];
+            settingKey = resolvedKeyPath.Split('.')[1];
         }
 
         // Preset label keys only update the store. They never touch CurrentSettings or the save
         // file.
-        if (keyAux.Equals(_highPresetValuePath))
+        if (settingKey.Equals(_highPresetValuePath))
         {
-            base.SetValue(keyAux ?? "", newValue, isAtomicChange);
+            base.SetValue(settingKey ?? "", newValue, isAtomicChange);
             return;
         }
-        else if (keyAux.Equals(_mediumPresetValuePath))
+        else if (settingKey.Equals(_mediumPresetValuePath))
         {
-            base.SetValue(keyAux ?? "", newValue, isAtomicChange);
+            base.SetValue(settingKey ?? "", newValue, isAtomicChange);
             return;
         }
-        else if (keyAux.Equals(_lowPresetValuePath))
+        else if (settingKey.Equals(_lowPresetValuePath))
         {
-            base.SetValue(keyAux ?? "", newValue, isAtomicChange);
+            base.SetValue(settingKey ?? "", newValue, isAtomicChange);
             return;
         }
 
         try
         {
             //Change the actual setting value
-            typeof(SettingsHolder).GetField(keyAux).SetValue(CurrentSettings, newValue);
+            typeof(SettingsHolder).GetField(settingKey).SetValue(CurrentSettings, newValue);
 
             // The store always receives the prefixed key, matching the keypaths built in
             // InitializeKeypaths.
@@ -202,7 +202,7 @@ public class DataSourceSettings : DataSourceGOBase
 
             // Choosing a preset rewrites ServerBandwidthKbps from the codec's table. For example,
             // Medium gives 36000 with HEVC and 15000 otherwise.
-            if (keyAux.Equals("ServerBandwidth"))
+            if (settingKey.Equals("ServerBandwidth"))
             {
                 // newValue must be a boxed BandwidthSettings, or this cast throws.
                 BandwidthSettings bandwidthPreset = (BandwidthSettings)newValue;
@@ -215,11 +215,11 @@ public class DataSourceSettings : DataSourceGOBase
 
                 if (CurrentSettings.CodecPreference == CodecSettings.H265)
                 {
-                    valueToSet = _highNeedBandwithPresetsValueLookup[bandwidthPreset];
+                    valueToSet = _highNeedBandwidthPresetsValueLookup[bandwidthPreset];
                 }
                 else
                 {
-                    valueToSet = _lowNeedBandwithPresetsValueLookup[bandwidthPreset];
+                    valueToSet = _lowNeedBandwidthPresetsValueLookup[bandwidthPreset];
                 }
 
                 // The field is written directly rather than through SetValue, so this branch is
@@ -229,7 +229,7 @@ public class DataSourceSettings : DataSourceGOBase
                 base.SetValue("settings.ServerBandwidthKbps", valueToSet, true);
 
             }
-            else if (keyAux.Equals("CodecPreference"))
+            else if (settingKey.Equals("CodecPreference"))
             {
                 // A codec change only refreshes the preset labels. ServerBandwidthKbps keeps its
                 // value until a preset is chosen again.
@@ -250,7 +250,7 @@ public class DataSourceSettings : DataSourceGOBase
     /// Returns false when there is no saved text, when the JSON fails to parse, or when parsing
     /// yields null. The caller then falls back to defaults.
     /// </summary>
-    private bool TryToRetrieveSavedSettings(out SettingsHolder retreivedSettings)
+    private bool TryToRetrieveSavedSettings(out SettingsHolder retrievedSettings)
     {
         //Try to get the loaded settings
         string loadedSettings = IOUtilities.Instance.LoadedSettings;
@@ -259,21 +259,21 @@ public class DataSourceSettings : DataSourceGOBase
         {
             try
             {
-                retreivedSettings = (SettingsHolder)JsonUtility.FromJson(loadedSettings, typeof(SettingsHolder));
+                retrievedSettings = (SettingsHolder)JsonUtility.FromJson(loadedSettings, typeof(SettingsHolder));
 
-                if (retreivedSettings is not null)
+                if (retrievedSettings is not null)
                     return true;
                 return false;
             }
             catch (Exception)
             {
 
-                retreivedSettings = null;
+                retrievedSettings = null;
                 return false;
             }
         }
 
-        retreivedSettings = null;
+        retrievedSettings = null;
         return false;
     }
 
@@ -282,8 +282,6 @@ public class DataSourceSettings : DataSourceGOBase
     /// </summary>
     internal string GetSettingsSerialized()
     {
-        string serializedSettings = JsonUtility.ToJson(CurrentSettings);
-
-        return serializedSettings;
+        return JsonUtility.ToJson(CurrentSettings);
     }
 }
