@@ -15,7 +15,7 @@ public class DataConsumerBandwidthSetting : DataConsumerCustomBase
     /// <summary>
     /// Toggle index that stands for the advanced setting.
     /// </summary>
-    private int _advancedSettingsAsInt = 3; // This is based on the Toggle Index .
+    private int _advancedSettingsAsInt = (int)BandwidthSettings.Advanced; // This is based on the Toggle Index .
     
     protected DataSourceSettings _dataSource;
 

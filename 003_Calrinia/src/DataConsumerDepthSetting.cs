@@ -31,7 +31,7 @@ public class DataConsumerDepthSetting : DataConsumerCustomBase
     {
         // Unboxing requires a bool: other types throw InvalidCastException, null throws
         // NullReferenceException.
-        _depthToogle.ForceSetToggled((bool)value); ;
+        _depthToogle.ForceSetToggled((bool)value);
     }
 
     protected override Type[] GetComponentTypes()

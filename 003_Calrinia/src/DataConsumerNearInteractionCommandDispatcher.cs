@@ -19,6 +19,6 @@ public class DataConsumerNearInteractionCommandDispatcher : DataConsumerCommandD
     public void UpdatenearInteractionModeSetting(bool enabled)
     {
         _dataObject = enabled;
-        SendCommand($"NearInteractionModeEnabled");
+        SendCommand("NearInteractionModeEnabled");
     }
 }

@@ -74,7 +74,6 @@ public class DataControllerBookmarks : DataControllerGOBase
     {
         var keypath = ResolvedKeyPathPrefix + ".isBookmarked";
         // The unboxing cast throws if the key path is missing or holds a non-bool value.
-        var isBookmarked = (bool)_historyDataSource.GetValue(keypath);
-        return (isBookmarked);
+        return (bool)_historyDataSource.GetValue(keypath);
     }
 }

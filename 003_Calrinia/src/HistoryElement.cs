@@ -64,7 +64,7 @@ public class HistoryElement : IComparable
         LastConnection = other.LastConnection;
         IsTrackedInHistory = other.IsTrackedInHistory;
         Label = other.Label;
-        FormattedConnectionClock = other.FormattedConnectionClock; ;
+        FormattedConnectionClock = other.FormattedConnectionClock;
         FormattedConnectionCalendar = other.FormattedConnectionCalendar;
     }
     public int CompareTo(object other)
