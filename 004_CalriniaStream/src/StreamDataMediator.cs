@@ -18,7 +18,7 @@ namespace Calrinia.Stream
     public class StreamDataMediator
     {
         Client.StreamClient _streamClient;
-        internal Client.Simulation.StreamInputSimulator _inputSimulator { get; private set; }
+        internal Client.Simulation.StreamInputSimulator InputSimulator { get; private set; }
         public Client.IsarControllerType CurrentSimulatedControllerType { get; set; }
         /// <summary>
         /// Reference resolution for mouse deltas; a delta of (96, 54) pixels becomes (0.05, 0.05).
@@ -46,8 +46,8 @@ namespace Calrinia.Stream
 
             _mouseInputExtension = new Client.Extensions.MouseInputExtension();
 
-            _inputSimulator = inputSimulator;
-            _inputSimulator.SpatialMouseModeChanged += _inputSimulator_SpatialMouseModeChanged;
+            InputSimulator = inputSimulator;
+            InputSimulator.SpatialMouseModeChanged += InputSimulator_SpatialMouseModeChanged;
             _streamClient = streamClient;
             // The mouse extension has to be registered as a data channel before the session can
             // push mouse input through it.
@@ -57,12 +57,12 @@ namespace Calrinia.Stream
             _mouseDevice = InputSystem.GetDevice<Mouse>();
 
             // Starts disconnected; only StartReceivingEvents marks the simulator as connected.
-            _inputSimulator.IsConnected = false;
+            InputSimulator.IsConnected = false;
         }
 
         #region Callbacks
 
-        private void _inputSimulator_SpatialMouseModeChanged(bool enabled)
+        private void InputSimulator_SpatialMouseModeChanged(bool enabled)
         {
             _mouseInputExtension.SendDetectedMessage(enabled);
         }
@@ -71,17 +71,17 @@ namespace Calrinia.Stream
             // The mouse channel is registered again after a session ends and simulated controls
             // are reset to their defaults.
             _streamClient.DataChannels.Add(_mouseInputExtension);
-            _inputSimulator.ResetControls();
+            InputSimulator.ResetControls();
         }
 
-        private void _inputSimulator_StreamControllerEvent(Client.Simulation.StreamControllerEventArgs args)
+        private void InputSimulator_StreamControllerEvent(Client.Simulation.StreamControllerEventArgs args)
         {
             // A hand whose controller simulation mode is None is dropped, so no data is sent for a
             // disabled side.
             bool isLeftHanded = args.controller.Handedness == Handedness.Left;
-            if (isLeftHanded && _inputSimulator.LeftControllerSettings.SimulationMode == MixedReality.Toolkit.Input.Simulation.ControllerSimulationMode.None)
+            if (isLeftHanded && InputSimulator.LeftControllerSettings.SimulationMode == MixedReality.Toolkit.Input.Simulation.ControllerSimulationMode.None)
                 return;
-            if (!isLeftHanded && _inputSimulator.RightControllerSettings.SimulationMode == MixedReality.Toolkit.Input.Simulation.ControllerSimulationMode.None)
+            if (!isLeftHanded && InputSimulator.RightControllerSettings.SimulationMode == MixedReality.Toolkit.Input.Simulation.ControllerSimulationMode.None)
                 return;
 
             var simulatedControllerState = args.controller.simulatedControllerState;
@@ -106,7 +106,7 @@ namespace Calrinia.Stream
                 EventType = args.eventType,
                 ControllerState = controllerState,
 
-                ControllerType = (uint)(_inputSimulator.CurrentSimulationMode != MixedReality.Toolkit.Input.Simulation.ControllerSimulationMode.HandJointSimulation ? CurrentSimulatedControllerType : Client.IsarControllerType.IsarXRControllerType_HoloLens_Hands),
+                ControllerType = (uint)(InputSimulator.CurrentSimulationMode != MixedReality.Toolkit.Input.Simulation.ControllerSimulationMode.HandJointSimulation ? CurrentSimulatedControllerType : Client.IsarControllerType.IsarXRControllerType_HoloLens_Hands),
 
                 Handedness = (int)args.controller.Handedness,
 
@@ -154,7 +154,7 @@ namespace Calrinia.Stream
         /// Fails on the first joint that cannot be read, leaving poses only partly filled; callers
         /// must ignore poses when false is returned.
         /// </summary>
-        private bool TryFillEntireHandData(MixedReality.Toolkit.Subsystems.IHandsAggregatorSubsystem hand, XRNode node, out JointPoseArray poses)
+        private bool TryFillEntireHandData(MixedReality.Toolkit.Subsystems.IHandsAggregatorSubsystem handsAggregator, XRNode node, out JointPoseArray poses)
         {
             poses = new JointPoseArray();
 
@@ -162,7 +162,7 @@ namespace Calrinia.Stream
             // written.
             for (int i = 0; i < (int)TrackedHandJoint.TotalCount; i++)
             {
-                if (!hand.TryGetJoint((TrackedHandJoint)i, node, out HandJointPose pose))
+                if (!handsAggregator.TryGetJoint((TrackedHandJoint)i, node, out HandJointPose pose))
                 {
                     return false;
                 }
@@ -177,9 +177,9 @@ namespace Calrinia.Stream
         /// </summary>
         public void StopReceivingEvents()
         {
-            _inputSimulator.StreamControllerEvent -= _inputSimulator_StreamControllerEvent;
-            _inputSimulator.ShouldSimulate = false;
-            _inputSimulator.IsConnected = false;
+            InputSimulator.StreamControllerEvent -= InputSimulator_StreamControllerEvent;
+            InputSimulator.ShouldSimulate = false;
+            InputSimulator.IsConnected = false;
         }
 
         /// <summary>
@@ -188,9 +188,9 @@ namespace Calrinia.Stream
         /// </summary>
         public void StartReceivingEvents()
         {
-            _inputSimulator.StreamControllerEvent += _inputSimulator_StreamControllerEvent;
-            _inputSimulator.ShouldSimulate = true;
-            _inputSimulator.IsConnected = true;
+            InputSimulator.StreamControllerEvent += InputSimulator_StreamControllerEvent;
+            InputSimulator.ShouldSimulate = true;
+            InputSimulator.IsConnected = true;
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace Calrinia.Stream
         public void QueryMouseState()
         {
             // Work only when the setting selects it
-            if (_mouseInputExtension.IsConnected && _inputSimulator.SpatialMouseEnabled)
+            if (_mouseInputExtension.IsConnected && InputSimulator.SpatialMouseEnabled)
             {
                 // Set internal structure to current mouse event
                 _mouseDevice.CopyState<MouseState>(out _currentMouseState);
