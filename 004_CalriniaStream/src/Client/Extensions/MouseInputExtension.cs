@@ -76,10 +76,10 @@ namespace Calrinia.Stream.Client.Extensions
             List<byte> newData = new List<byte>();
             // Layout: 4-byte int message type, then the flag as 1 byte, 5 bytes in all.
             // BitConverter uses the host byte order.
-            byte[] mT = BitConverter.GetBytes((int)MessageType.StateChanged);
-            newData.AddRange(mT);
-            byte[] sC = BitConverter.GetBytes(detected);
-            newData.AddRange(sC);
+            byte[] messageType = BitConverter.GetBytes((int)MessageType.StateChanged);
+            newData.AddRange(messageType);
+            byte[] detectedFlag = BitConverter.GetBytes(detected);
+            newData.AddRange(detectedFlag);
 
             PushData(newData.ToArray());
         }
@@ -97,8 +97,8 @@ namespace Calrinia.Stream.Client.Extensions
             // float 8, clickCount ushort 2, scroll x,y float 8. The receiver must read fields in
             // exactly this order.
             List<byte> newData = new List<byte>();
-            byte[] mT = BitConverter.GetBytes((int)MessageType.DataUpdate);
-            newData.AddRange(mT);
+            byte[] messageType = BitConverter.GetBytes((int)MessageType.DataUpdate);
+            newData.AddRange(messageType);
 
             // Buttons state
             byte[] buttons = BitConverter.GetBytes(state.buttons);
